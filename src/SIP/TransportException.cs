@@ -1,0 +1,25 @@
+using System;
+
+namespace SIP
+{
+	/// <summary>
+	/// Message returns the text given here rather than the base Exception message.
+	/// </summary>
+	public class TransportException:Exception
+	{
+		private string msg;
+		
+		public TransportException(string msg)
+		{
+			this.msg = msg;
+		}
+		
+		public override string Message 
+		{
+			get
+			{
+				return msg;
+			}
+		}
+	}
+}
