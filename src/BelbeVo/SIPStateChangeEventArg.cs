@@ -1,11 +1,4 @@
 using System;
-using SIP.Components;
-using SIP.Components.RtpSession.RTCP.Message;
-using SIP.Components.RtpSession.RTP;
-using SIP.Message;
-using SIP.Message.Header;
-using SIP.Utils;
-using SIP.Components.RtpSession.RTP.Send;
 using System.Windows.Forms;
 
 #region SIPManager
@@ -16,6 +9,8 @@ namespace BelbeVo
 	/// <summary>
 	/// Summary description for SIPManager.
 	/// </summary>
+	internal delegate void SIPStateChangeHandler(object sender, SIPStateChangeEventArg arg);
+
 	struct SIPStateChangeEventArg 
 	{
 		String message;

@@ -87,5 +87,26 @@ namespace SIP
 			body.CopyTo(res, msg.Length);
 			return res;
 		}
+
+		public override bool Equals(object obj)
+		{
+			if (obj.GetType() == typeof(RequestMessage))
+			{
+				return false;
+			}
+			ResponseMessage rm;
+			rm = (ResponseMessage)obj;
+			if (this.status == rm.status && this.reason == rm.reason &&
+				this.sipVer == rm.sipVer)
+			{
+				return true;
+			}
+			
+			return false;
+		}
+		public override int GetHashCode()
+		{
+			return status.GetHashCode() + reason.GetHashCode() + sipVer.GetHashCode();
+		}
 	}
 }

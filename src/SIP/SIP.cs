@@ -929,6 +929,15 @@ namespace SIP {
 			return headers;
 		}
 
+		public void SetHeaders(Header[] a)
+		{
+			headers.Clear();
+			for (int i=0; i != a.Length; ++i)
+			{
+				headers.Add(a[i]);
+			}
+		}
+
 		public static Message Parse (byte[] bytes) {
 
 			ArrayList braw = new ArrayList ();
@@ -1213,5 +1222,30 @@ namespace SIP {
 			body.CopyTo(message, s.Length);
 			return message;
 		}
+
+		public override bool Equals(object obj)
+		{
+			if (obj.GetType() == typeof(ResponseMessage))
+			{
+				return false;
+			}
+			
+			RequestMessage rm;
+			rm = (RequestMessage)obj;
+			if (this.method == rm.method &&
+				this.reqURI == rm.reqURI &&
+				this.sipVer == rm.sipVer)
+			{
+				return true;
+			}
+
+			return false;
+		}
+		public override int GetHashCode()
+		{
+			return method.GetHashCode() + reqURI.GetHashCode() + sipVer.GetHashCode();
+		}
 	}
+	
+	public enum HeaderEncoding {SEMI, COMMA}
 }

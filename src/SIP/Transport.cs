@@ -11,6 +11,9 @@ namespace SIP
 		protected string iface;
 		protected int port;
 		protected string protocol;
+		protected System.Threading.Thread thread;
+
+		// The UA that we'll forward to
 		protected UA ua;
 
 		public Transport() {
@@ -21,6 +24,14 @@ namespace SIP
 
 		public string GetProtocol() {
 			return protocol;
+		}
+
+		public string Protocol
+		{
+			get
+			{
+				return protocol;
+			}
 		}
 
 		public abstract int LocalPort { get; }

@@ -88,7 +88,7 @@ namespace SIP
 
 				if (m != null)
 				{
-					if (m.type == Message.Type.REQ)
+					if (m.type == Message.MessageType.Request)
 					{
 						RequestMessage rm;
 
@@ -223,7 +223,7 @@ namespace SIP
 		public override bool Send(IPAddress ip, int port, Message msg)
 		{
 			Lock();
-			if (msg.type == Message.Type.REQ)
+			if (msg.type == Message.MessageType.Request)
 			{
 				RequestMessage rm;
 				

@@ -161,7 +161,7 @@ namespace SIP {
 		public RTP.AVP FindAVP(int codec) {
 			for (int k = 0; k < codecs.Count; k++) {
 				UAConfigCodec config = (UAConfigCodec)codecs[k];
-				if (config.codec.type == (RTP.AVPType)codec) {
+				if (config.codec.type == (RTP.AVP.AVPType)codec) {
 					return config.codec;
 				}
 			}

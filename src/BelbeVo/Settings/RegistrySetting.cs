@@ -4,7 +4,6 @@ namespace BelbeVo.Settings
     using System.Collections;
     using System.Windows.Forms;
 	using Microsoft.Win32;
-	using SIP.Components.RtpSession;
 
 	/// <summary>
 	/// Summary description for RregistrySettings.
@@ -913,9 +912,9 @@ namespace BelbeVo.Settings
 		internal struct CodecType 
 		{
 			public string name;
-			public SIP.Components.RtpSession.RTP.AVP type;
+			public RTP.AVP type;
 
-			public CodecType(String name, SIP.Components.RtpSession.RTP.AVP type) 
+			public CodecType(String name, RTP.AVP type) 
 			{
 				this.name = name;
 				this.type = type;

@@ -9,6 +9,11 @@ namespace RTP.Codecs
 		public bool Outbound() { return false; }
 		public bool Inbound() { return false; }
 
+		public short[] ToLinear(byte[] data)
+		{
+			return null;
+		}
+
 		public byte[] FromLinear(short[] data)
 		{
 			return null;

@@ -112,6 +112,35 @@ namespace SIP.AudioStreams
 			throw(new NotSupportedException());
 		}
 
+		/// <summary>
+		/// Sums the 16-bit samples of every stream, clamped to the short range; a stream that has
+		/// nothing left is dropped. With no streams this reads silence.
+		/// </summary>
+		public override int Read(byte[] buf, int offset, int length)
+		{
+			int[] sum = new int[length / 2];
+			byte[] tmp = new byte[length];
+			lock(streams)
+			{
+				for(int i = streams.Count - 1; i >= 0; i--)
+				{
+					Stream s = (Stream)streams[i];
+					int n = s.Read(tmp, 0, length);
+					for(int j = 0; j + 1 < n; j += 2)
+						sum[j / 2] += (short)(tmp[j] | (tmp[j + 1] << 8));
+					if(s.Length <= 0)
+						streams.RemoveAt(i);
+				}
+			}
+			for(int j = 0; j < sum.Length; j++)
+			{
+				int v = Math.Max(-32768, Math.Min(32767, sum[j]));
+				buf[offset + j * 2] = (byte)(v & 0xFF);
+				buf[offset + j * 2 + 1] = (byte)((v >> 8) & 0xFF);
+			}
+			return length;
+		}
+
 		public override void Write(byte[] buf, int offset, int length)
 		{
 			throw(new NotSupportedException());

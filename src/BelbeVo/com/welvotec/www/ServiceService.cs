@@ -16,7 +16,13 @@ namespace BelbeVo.com.welvotec.www {
         public ServiceService() {
             // The service namespace in the binding stays as it is; only this endpoint is used to
             // connect.
-            this.Url = "https://www.welvotec.example/soap/welvotec";
+            string urlSetting = System.Configuration.ConfigurationSettings.AppSettings["BelbeVo.com.welvotec.www.ServiceService"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "https://www.welvotec.example/soap/welvotec";
+            }
         }
 
         /// <remarks/>
