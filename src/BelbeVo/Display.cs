@@ -34,10 +34,10 @@ namespace BelbeVo
 			lblHelp = NewItem("?", 16, 0, 16, "Help");
 			lblAddressbook = NewItem("Book", 32, 0, 30, "Contacts and Settings");
 			lblAccount = NewItem("Acc", 62, 0, 31, "Your account");
-			lblCallState = NewItem("GSM", 0, 13, 93, null);
-			lblSaldo = NewItem(string.Empty, 0, 26, 93, "Update balance");
-			lblNumber = NewItem(string.Empty, 0, 40, 93, null);
-			lblNumber.Height = 53;
+			lblCallState = NewItem("GSM", 0, 15, 40, null);
+			lblSaldo = NewItem(string.Empty, 40, 15, 53, "Update balance");
+			lblNumber = NewItem(string.Empty, 0, 31, 93, null);
+			lblNumber.Height = 62;
 			lblMinimize.Click += new EventHandler(item_Click);
 			lblHelp.Click += new EventHandler(item_Click);
 			lblAddressbook.Click += new EventHandler(item_Click);
@@ -51,7 +51,7 @@ namespace BelbeVo
 			Label l = new Label();
 			l.Text = text;
 			l.Location = new Point(x, y);
-			l.Size = new Size(width, 13);
+			l.Size = new Size(width, 15);
 			l.BackColor = Color.Transparent;
 			if (tip != null)
 			{
