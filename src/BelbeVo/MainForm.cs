@@ -478,7 +478,7 @@ namespace BelbeVo
 		/// </summary>
 		private void InitializeGraphics() {
 			System.Drawing.Drawing2D.GraphicsPath gp = new System.Drawing.Drawing2D.GraphicsPath();
-			// These outline points are joined in order with AddLines, and the region closes the
+			// These outline points are joined in order as a polygon, which closes the
 			// last point back to the first.
 			Point[] p = {new Point(56,0), new Point(46,2), new Point(39,5), new Point(32,9), new Point(28,13), new Point(22,19), new Point(19,22), new Point(16,27), 
 						new Point(13,33), new Point(10,41), new Point(8,53), new Point(6,64), new Point(4,75), new Point(2,88), new Point(1,107), new Point(1,122), new Point(1,184), new Point(2, 196), 
@@ -489,7 +489,7 @@ namespace BelbeVo
 						new Point(140,400), new Point(142,382), new Point(144,365), new Point(145,346), new Point(145,284), new Point(144,270), new Point(143,261), new Point(142,254), new Point(141,248),
 						new Point(142,242), new Point(143,231), new Point(142,204), new Point(143,194), new Point(145,180), new Point(145,139), new Point(144,121), new Point(143,101), new Point(142,87),
 						new Point(140,70), new Point(137,55), new Point(134,42), new Point(129,31), new Point(124,22), new Point(115,13), new Point(107,7), new Point(100,4),new Point(94,2), new Point(84,0)};
-			gp.AddLines(p);
+			gp.AddPolygon(p);
 			this.Region = new Region(gp);
 																					
 		}

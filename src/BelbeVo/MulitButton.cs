@@ -71,7 +71,7 @@ namespace BelbeVo
 			};
 
 			GraphicsPath gp1 = new GraphicsPath();
-			gp1.AddLines(outerRect);
+			gp1.AddPolygon(outerRect);
 
 			return new Region(gp1);
 		}

@@ -68,7 +68,7 @@ namespace BelbeVo
 									  new Point(10,15),
 									  new Point( 4,10)};
 			GraphicsPath oGP = 	new GraphicsPath();
-			oGP.AddLines ( arrPoints ) ;
+			oGP.AddPolygon ( arrPoints ) ;
 			// Region clips painting and mouse hits, so clicks outside the polygon never reach this
 			// key.
 			Region = new System.Drawing.Region(oGP);

@@ -65,7 +65,7 @@ namespace BelbeVo
 								new Point( 5,12)};
 
 			GraphicsPath oGP = 	new GraphicsPath();
-			oGP.AddLines ( arrPoints ) ;
+			oGP.AddPolygon ( arrPoints ) ;
 			// Each creation replaces the Region, so the outline always comes from these points
 			// alone.
 			Region = new System.Drawing.Region(oGP);

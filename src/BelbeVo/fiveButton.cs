@@ -64,7 +64,7 @@ namespace BelbeVo
 									  new Point(35, 2),
 									  new Point( 4, 2)};
 			GraphicsPath oGP = 	new GraphicsPath();					
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Clicks outside this polygon never reach the button.
 			Region = new System.Drawing.Region(oGP);
 		}

@@ -66,7 +66,7 @@ namespace BelbeVo
 									new Point(15,  6)};
 
 			GraphicsPath oGP = 	new GraphicsPath();					
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// The region set here decides both which pixels are visible and where clicks land.
 			Region = new System.Drawing.Region(oGP);
 		}

@@ -82,7 +82,7 @@ namespace BelbeVo
 										new Point(22, 3)};
 
 			GraphicsPath oGP = 	new GraphicsPath();					
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Only points inside this curve respond to the mouse.
 			Region = new System.Drawing.Region(oGP);
 		}

@@ -64,7 +64,7 @@ namespace BelbeVo
 									  new Point( 7, 7),	
 									  new Point( 3,13)};
 			GraphicsPath oGP = 	new GraphicsPath();					
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Hover and clicks only register within this outline.
 			Region = new System.Drawing.Region(oGP);
 		}

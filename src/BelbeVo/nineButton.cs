@@ -73,7 +73,7 @@ namespace BelbeVo
 									   new Point( 3,16)
 								};
 			GraphicsPath oGP = 	new GraphicsPath();					
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Pixels outside this shape are neither painted nor clickable.
 			Region = new System.Drawing.Region(oGP);
 		}

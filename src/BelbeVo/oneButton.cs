@@ -66,7 +66,7 @@ namespace BelbeVo
 									  new Point(12, 5)};
 
 			GraphicsPath oGP = 	new GraphicsPath();		
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// The region restricts painting and mouse hits to this outline.
 			Region = new System.Drawing.Region(oGP);
 		}

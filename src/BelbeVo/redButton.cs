@@ -66,7 +66,7 @@ namespace BelbeVo
 								  new Point(26, 13),		
 								  new Point(21,  4)};		
 			GraphicsPath oGP = 	new GraphicsPath();			
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Clicks outside this curve do not reach the hang-up key.
 			Region = new System.Drawing.Region(oGP);
 		}

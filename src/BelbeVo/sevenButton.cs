@@ -63,7 +63,7 @@ namespace BelbeVo
 									  new Point(25, 8),	
 									  new Point( 9, 4)};
 			GraphicsPath oGP = 	new GraphicsPath();		
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Replaces any earlier Region with this polygon.
 			Region = new System.Drawing.Region(oGP);
 		}

@@ -64,7 +64,7 @@ namespace BelbeVo
 									  new Point(30, 12),
 									  new Point(24, 16)};
 			GraphicsPath oGP = 	new GraphicsPath();
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Only this outline is painted and takes clicks.
 			Region = new System.Drawing.Region(oGP);
 		}

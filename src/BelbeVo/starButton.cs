@@ -72,7 +72,7 @@ namespace BelbeVo
 									  new Point(21,19),	
 									  new Point(14,17)};	
 			GraphicsPath oGP = 	new GraphicsPath();					
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Mouse hits outside this shape are ignored.
 			Region = new System.Drawing.Region(oGP);
 		}

@@ -68,7 +68,7 @@ namespace BelbeVo
 									  new Point(10,20)};
 
 			GraphicsPath oGP = 	new GraphicsPath();				
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// This region limits where the key draws and responds.
 			Region = new System.Drawing.Region(oGP);
 		}

@@ -65,7 +65,7 @@ namespace BelbeVo
 								new Point( 3, 9)};
 								
 			GraphicsPath oGP = 	new GraphicsPath();		
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// Clicks outside this polygon never reach this key.
 			Region = new System.Drawing.Region(oGP);
 		}

@@ -69,7 +69,7 @@ namespace BelbeVo
 								new Point( 2, 6)};
 
 			GraphicsPath oGP = 	new GraphicsPath();		
-			oGP.AddLines ( arrPoints ) ;		
+			oGP.AddPolygon ( arrPoints ) ;		
 			// The key is visible and clickable only inside this outline.
 			Region = new System.Drawing.Region(oGP);
 		}
