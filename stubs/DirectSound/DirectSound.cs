@@ -218,11 +218,6 @@ namespace Microsoft.DirectX.DirectSound
 			ring = buffer.ring;
 		}
 
-		public Notify(Buffer buffer)
-		{
-			ring = buffer.ring;
-		}
-
 		/// <summary>
 		/// Offsets outside the buffer (such as a stop notification) are ignored.
 		/// </summary>
