@@ -50,5 +50,50 @@ namespace BelbeVo.Tests
 			Assert.True(got.Length >= 3000, "delivered " + got.Length);
 			Assert.True(Audio.BestCorrelation(Audio.Sine(400, 8000), got, 800) > 0.9);
 		}
+
+		static RTPPacket Packet(ushort seq, short level)
+		{
+			RTPPacket pkt = new RTPPacket();
+			pkt.type = 0;
+			pkt.ssrc = 7;
+			pkt.seq = seq;
+			pkt.timestamp = (uint)(seq * 160);
+			short[] s = new short[160];
+			for (int i = 0; i < s.Length; i++)
+				s[i] = level;
+			pkt.payload = new ULaw().FromLinear(s);
+			return pkt;
+		}
+
+		[Fact]
+		public void ParticipantPlaysPacketsInSequenceOrderAndDropsLateOnes()
+		{
+			RTPChannel chan = new RTPChannel(0, "0.0.0.0", 0);
+			chan.AddCodec(new RTPCodec(0, 0, new ULaw(), "pcmu", 8000, 1));
+			Participant part = new Participant(chan, 7);
+			part.Process(Packet(65535, 1000));
+			part.Process(Packet(1, 3000));
+			part.Process(Packet(0, 2000));
+			part.Process(Packet(0, 2000));
+			ulong now = (ulong)part.NextDelivery();
+			Assert.InRange(part.NextFrame(now)[0], 900, 1100);
+			Assert.InRange(part.NextFrame(now + 20)[0], 1900, 2100);
+			part.Process(Packet(0, 5000));
+			Assert.InRange(part.NextFrame(now + 40)[0], 2900, 3100);
+			Assert.Null(part.NextFrame(now + 60));
+			Assert.Equal(long.MaxValue, part.NextDelivery());
+		}
+
+		[Fact]
+		public void CompoundRTCPIsParsedPacketByPacketAndATruncatedOneRefused()
+		{
+			byte[] data = {0x81, 201, 0, 1, 0, 0, 0, 9, 0x81, 203, 0, 1, 0, 0, 0, 9};
+			int off = 0;
+			Assert.Equal(RTCPPacket.RTCPType.RR, RTCPPacket.Parse(data, ref off, data.Length).type);
+			Assert.Equal(RTCPPacket.RTCPType.BYE, RTCPPacket.Parse(data, ref off, data.Length).type);
+			Assert.Equal(16, off);
+			off = 8;
+			Assert.Throws<RTCPException>(() => RTCPPacket.Parse(data, ref off, 12));
+		}
 	}
 }
