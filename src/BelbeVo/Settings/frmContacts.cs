@@ -17,7 +17,7 @@ namespace BelbeVo.Settings
 	{
 		#region Class' Variables
 		private string contactFileName = "./Welvoteccontacts.xml";
-		private string appDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Welvotec\";
+		private string appDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Welvotec") + Path.DirectorySeparatorChar;
 		#endregion
 		#region Class' Components
 
