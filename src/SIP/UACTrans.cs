@@ -197,6 +197,9 @@ namespace SIP {
 					host = msg.reqURI.Substring(s + 1);
 				}
 	
+				s = host.IndexOf(";");
+				if (s >= 0)
+					host = host.Substring(0, s);
 				s = host.IndexOf(":");
 				if (s >= 0) {
 					try {
@@ -206,9 +209,6 @@ namespace SIP {
 					}				
 					host = host.Substring(0, s);
 				}
-				s = host.IndexOf(";");
-				if (s >= 0)
-					host = host.Substring(0, s);
 				addr = ua.resolver.Resolve(host);
 				// An unresolvable host is reported as a send failure.
 				if (addr == null)
