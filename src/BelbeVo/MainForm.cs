@@ -626,19 +626,16 @@ namespace BelbeVo
 								sp.Call = sp.SipUA.StartCall(sipto);
 								sp.SipUA.Unlock();
 							} catch(TransportException te) {
-								display.ClearNumberArea();
-								string error = "Error calling " + sipto + ": " + te.Message;
-								foreach(char c in error.ToCharArray()) {
-									display.Input = c;
-								}
+								sp.SipUA.Unlock();
+								message = "Error calling " + sipto + ": " + te.Message;
 								sp.Call = null;
 							}
 						} else {
 							message = "SIP not enabled in settings.";
 						}
 						
-						// This clears the error text written just above and replaces it with the
-						// "Calling" message.
+						// The number area shows the message: "Calling", or the error when the call
+						// could not be started.
 						display.ClearNumberArea();
 						foreach(char c in message.ToCharArray()) {
 							display.Input =c;
