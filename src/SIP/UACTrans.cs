@@ -364,6 +364,7 @@ namespace SIP {
 					if (res.status[0] == '1') {
 						state = State.Proceeding;
 						CancelRetransmit();
+						CancelTerminate();
 						ua.OutboundProceeding(id, res);
 					} else {
 						CancelRetransmit();
@@ -374,17 +375,11 @@ namespace SIP {
 						// responses still get an ACK.
 						ScheduleTerminate(32000);
 						if (res.status[0] == '2') {
-							if (this.cancel != null) {
-								Reset();
-								LocalRequest(cancel);
-							} else {
+							if (this.cancel == null) {
 								ua.OutboundConnected(id, res);
 							}
 						} else if (res.status[0] == '3') {
-							if (this.cancel != null) {
-								Reset();
-								LocalRequest(cancel);							
-							} else {
+							if (this.cancel == null) {
 								ua.OutboundRedirect(this, res);
 							}
 						} else if (res.status.Equals("407")) {
@@ -399,12 +394,12 @@ namespace SIP {
 							ua.OutboundCompleted(id, res);
 						}
 					}
-					// Any parked CANCEL is sent once. It is cleared before sending so it cannot be
-					// sent twice.
+					// Any parked CANCEL is sent once, as its own client transaction. It is cleared
+					// before sending so it cannot be sent twice.
 					if (cancel != null) {
 						RequestMessage m = cancel;
 						cancel = null;
-						LocalRequest(m);
+						ua.transactions.HandleLocalMessage(m);
 					}
 					break;
 				
