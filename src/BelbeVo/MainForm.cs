@@ -890,6 +890,9 @@ namespace BelbeVo
 			
 			Sound s = new Sound();
 			s.Play("sound/beepMulti.wav", s.SND_FILENAME);
+			// The busy tone after a 486 plays on once that call is cleared, so it is stopped
+			// here whether or not a call is tracked.
+			sp.BusyRing.StopRing();
 
 
 			lock(sp) {
@@ -918,7 +921,6 @@ namespace BelbeVo
 					} else if( !sp.Call.inbound ) {
 						sp.SipUA.HangUp(sp.Call);
 						sp.OutbRing.StopRing();
-						sp.BusyRing.StopRing();
 					}
 					sp.SipUA.Unlock();
 

@@ -44,6 +44,7 @@ namespace BelbeVo
 
 		//this should ring - async only...
 		public void StartRing(string fname, int timeout) {
+			StopRing();
 			this.filename = fname;
 			this.ts = TimeSpan.FromMilliseconds(timeout);
 
