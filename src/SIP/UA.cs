@@ -311,8 +311,8 @@ public string BuildContact( string uri)
 
 
 /// <summary>
-/// Only algorithm "md5" with qop "auth" (or absent) produces a header. Every other combination
-/// returns null, so callers must treat null as "cannot answer this challenge".
+/// Only algorithm "md5" (any case) with qop "auth" (or absent) produces a header. Every other
+/// combination returns null, so callers must treat null as "cannot answer this challenge".
 /// </summary>
 public ProxyAuthorizationHeader BuildProxyAuthorizationHeader(
 		Authorization auth, string alg, string qop,
@@ -326,7 +326,7 @@ public ProxyAuthorizationHeader BuildProxyAuthorizationHeader(
 	MD5 md5 = new MD5CryptoServiceProvider();
 
 	if ( alg != null)
-		algorithm = alg;
+		algorithm = alg.ToLower();
 	if ( algorithm.Equals("md5")) {
 		A1 = auth.username + ":" + auth.realm + ":" + auth.passphrase;
 	} else if ( algorithm.Equals("md5-sess")) {
@@ -349,8 +349,8 @@ public ProxyAuthorizationHeader BuildProxyAuthorizationHeader(
 	// response = md5( md5(A1):nonce:md5(A2))
 	if ( algorithm.Equals("md5")) {
 		// Digest response is MD5(hex(MD5(A1)) ":" nonce ":" hex(MD5(A2))), where A1 is
-		// user:realm:pass and A2 is method:uri. The comparisons are case-sensitive on algorithm,
-		// while qop is lowercased first.
+		// user:realm:pass and A2 is method:uri. Algorithm and qop are lowercased first, so they
+		// compare case-insensitively.
 		string s = 
 			Util.ToHex( md5.ComputeHash( Encoding.ASCII.GetBytes( A1))) 
 			+ ":" 
@@ -501,7 +501,7 @@ public AuthorizationHeader BuildAuthorizationHeader(
 	MD5 md5 = new MD5CryptoServiceProvider();
 
 	if ( alg != null)
-		algorithm = alg;
+		algorithm = alg.ToLower();
 	if ( algorithm.Equals("md5")) {
 		A1 = auth.username + ":" + auth.realm + ":" + auth.passphrase;
 	} else if ( algorithm.Equals("md5-sess")) {
