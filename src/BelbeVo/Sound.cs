@@ -50,6 +50,7 @@ namespace BelbeVo
 
 
 			ringThread = new Thread(new ThreadStart(Ring));
+			ringThread.IsBackground = true;
 			ringThread.Start();
 		}
 

@@ -109,6 +109,7 @@ namespace SIP
 			if( thread == null ) {
 				thread = new Thread(new ThreadStart(Schedule));
 				thread.Name = "Scheduler";
+				thread.IsBackground = true;
 				thread.Start();
 			}
 			Unlock();
