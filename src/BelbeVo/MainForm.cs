@@ -867,7 +867,7 @@ namespace BelbeVo
 
 			// Backspace deletes one character, Enter calls, and Escape exits the application
 			// without the SIP cleanup that the Exit menu runs; the process ends, as the SIP
-			// scheduler and ring threads are background threads.
+			// scheduler, ring and call audio threads are background threads.
 			if( Char.IsControl(ch) ) {
 				switch((int) ch) {
 					case 8: display.BackStep(); break;

@@ -52,6 +52,7 @@ namespace RTP
       SIP.Logger.Debug("Starting delivery thread");
       this.thread = new Thread(new ThreadStart(this.DeliveryThread));
       thread.Name = "RTP delivery thread";
+      thread.IsBackground = true;
       thread.Start();
       SIP.Logger.Debug("Delivery thread started");
    }

@@ -77,6 +77,7 @@ namespace SIP
 
       capturing = true;
       captureThread = new Thread(new ThreadStart(this.SoundBufferThread));
+      captureThread.IsBackground = true;
       captureThread.Start();
 
       buffer.Start(true);
