@@ -805,7 +805,7 @@ namespace SIP {
 
 			s += " username=\"" + username + "\"";
 			s += ", realm=\"" + realm + "\"";
-			s += ", nonce=" + nonce;
+			s += ", nonce=\"" + nonce + "\"";
 			s += ", uri=\"" + uri + "\"";
 			s += ", response=\"" + response + "\"";
 			if (algorithm != null)
