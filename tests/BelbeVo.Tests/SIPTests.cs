@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using BelbeVo.Settings;
+using Xunit;
+
+namespace BelbeVo.Tests
+{
+	/// <summary>
+	/// Calls and registration against sipp on 127.0.0.1:5070, through the program's Softphone (its
+	/// UA on port 5060 with Softphone.MyCallback): in the phone window as the program builds it,
+	/// or on its own, driven the way the window drives it.
+	/// </summary>
+	public class SIPTests : IDisposable
+	{
+		static readonly string dir = Path.GetDirectoryName(typeof(SIPTests).Assembly.Location);
+		readonly string soundLog = Path.GetTempFileName();
+		readonly List<string> states = new List<string>();
+		readonly StringBuilder sippOut = new StringBuilder();
+		MainForm form;
+		Softphone sp;
+		Process sipp;
+
+		public SIPTests()
+		{
+			Environment.SetEnvironmentVariable("BELBEVO_SOUND_LOG", soundLog);
+			// A first start: no settings left by other tests.
+			Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree("Software\\Welvotec\\BelbeVo\\settings", false);
+			Reflect.FreshSettings();
+		}
+
+		public void Dispose()
+		{
+			if (sipp != null && !sipp.HasExited) {
+				sipp.Kill();
+				sipp.WaitForExit();
+			}
+			if (form != null)
+				Reflect.Call(form, "miExit_Click", null, EventArgs.Empty);
+			else if (sp != null)
+				sp.Cleanup(null, null);
+			if (sp != null) {
+				sp.InbRing.StopRing();
+				sp.OutbRing.StopRing();
+				sp.BusyRing.StopRing();
+			}
+			Environment.SetEnvironmentVariable("BELBEVO_SOUND_LOG", null);
+			File.Delete(soundLog);
+		}
+
+		void StartPhone()
+		{
+			sp = new Softphone();
+			sp.initSoftPhone(new Form(), true);
+			sp.SipUA.Lock();
+			sp.SipUA.config.AddCodec(RTP.AVP.PCMU, 1);
+			sp.SipUA.Unlock();
+			sp.StateChange += (s, a) => { lock (states) states.Add(a.Message); };
+		}
+
+		void StartWindow()
+		{
+			form = new MainForm();
+			sp = (Softphone)Reflect.Get(form, "sp");
+			sp.StateChange += (s, a) => { lock (states) states.Add(a.Message); };
+		}
+
+		// Types the address and presses the green button in PC mode.
+		void Dial(string address)
+		{
+			((Display)Reflect.Get(form, "display")).ClearNumberArea();
+			foreach (char c in address)
+				Reflect.Call(form, "MainForm_KeyPress", form, new KeyPressEventArgs(c));
+			Reflect.Call(Reflect.Get(form, "mulitButton1"), "imgPc_Click", null, EventArgs.Empty);
+			Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
+		}
+
+		void Red()
+		{
+			Reflect.Call(form, "redPhoneButton_Click", null, EventArgs.Empty);
+		}
+
+		void StartSipp(string args)
+		{
+			ProcessStartInfo si = new ProcessStartInfo("/usr/bin/sipp", "-i 127.0.0.1 -p 5070 -m 1 -nostdin " + args);
+			si.WorkingDirectory = dir;
+			si.UseShellExecute = false;
+			si.RedirectStandardOutput = si.RedirectStandardError = true;
+			sipp = Process.Start(si);
+			sipp.OutputDataReceived += (s, e) => { lock (sippOut) sippOut.AppendLine(e.Data); };
+			sipp.BeginOutputReadLine();
+			sipp.BeginErrorReadLine();
+			// Bound to its port (5070 = 0x13CE) before the phone sends to it.
+			Assert.True(Until(() => File.ReadAllText("/proc/net/udp").Contains(":13CE ")), "sipp did not start: " + sippOut);
+		}
+
+		void SippSucceeds()
+		{
+			bool exited = sipp.WaitForExit(15000);
+			string output;
+			lock (sippOut) output = sippOut.ToString(Math.Max(0, sippOut.Length - 3000), Math.Min(3000, sippOut.Length));
+			Assert.True(exited && sipp.ExitCode == 0, "sipp " + (exited ? "failed" : "timed out") + ":\n" + output);
+		}
+
+		static bool Until(Func<bool> ok)
+		{
+			for (int i = 0; i < 100 && !ok(); i++)
+				Thread.Sleep(100);
+			return ok();
+		}
+
+		void WaitState(string s)
+		{
+			Assert.True(Until(() => { lock (states) return states.Contains(s); }), "no \"" + s + "\" in: " + string.Join(" | ", states));
+		}
+
+		int Played(string name)
+		{
+			int n = 0;
+			foreach (string l in File.ReadAllLines(soundLog))
+				if (l.Contains(name)) n++;
+			return n;
+		}
+
+		[Fact]
+		public void PcModeCallRingsConnectsAndRedSendsBye()
+		{
+			StartWindow();
+			StartSipp("-sn uas");
+			Dial("service@127.0.0.1:5070");
+			WaitState("SIP Connected");
+			Assert.True(Played("outBeep.wav") > 0);
+			// sipp's Contact is sip:127.0.0.1:5070;transport=UDP; the BYE must reach that port.
+			Red();
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void BusyToneAfter486StopsOnRedAndNoRingbackIsLeft()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uas_busy.xml");
+			Dial("service@127.0.0.1:5070");
+			WaitState("SIP Busy Here");
+			SippSucceeds();
+			Assert.True(Until(() => Played("busyBeep.wav") > 0));
+			Red();
+			// The 180 and the 183 each started the ringback; a ring thread left over would repeat
+			// it 4.5 s after the 180, and the busy tone repeats every 0.7 s until stopped.
+			int busy = Played("busyBeep.wav"), rings = Played("outBeep.wav");
+			Thread.Sleep(5000);
+			Assert.Equal(busy, Played("busyBeep.wav"));
+			Assert.Equal(rings, Played("outBeep.wav"));
+		}
+
+		[Fact]
+		public void CallToAHostThatDoesNotResolveShowsTheErrorAndTheNextCallWorks()
+		{
+			StartWindow();
+			Dial("service@nosuchhost.invalid");
+			Assert.StartsWith("Error calling sip:service@nosuchhost.invalid", ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
+			StartSipp("-sf sipp/uas_busy.xml");
+			Dial("service@127.0.0.1:5070");
+			WaitState("SIP Busy Here");
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void RedWhileRingingPastTheInviteTimerSendsCancel()
+		{
+			int t1 = SIP.Timer.T1;
+			// 64*T1 (3.2 s here) is the INVITE's timer; a ringing call must outlive it.
+			SIP.Timer.T1 = 50;
+			try {
+				StartWindow();
+				StartSipp("-sf sipp/uas_cancel.xml");
+				Dial("service@127.0.0.1:5070");
+				WaitState("SIP Ringing");
+				Thread.Sleep(4000);
+				Red();
+				SippSucceeds();
+			} finally {
+				SIP.Timer.T1 = t1;
+			}
+		}
+
+		[Fact]
+		public void RedBeforeAnyResponseSendsCancelOnTheFirstProvisional()
+		{
+			StartWindow();
+			// The callee waits 1.5 s before its 180.
+			StartSipp("-sf sipp/uas_cancel.xml");
+			Dial("service@127.0.0.1:5070");
+			Red();
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void IncomingCallRingsShowsTheCallerGreenAnswersRemoteByeEnds()
+		{
+			StartWindow();
+			StartSipp("-sn uac -d 500 127.0.0.1:5060");
+			WaitState("sipp <sip:sipp@127.0.0.1:5070>");
+			Assert.True(Played("ring.wav") > 0);
+			Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
+			WaitState("SIP Connected");
+			WaitState("SIP Disconnected");
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void IncomingCallRejectedWithRedGets603()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_decline.xml 127.0.0.1:5060");
+			WaitState("sipp<sip:sipp@127.0.0.1:5070>");
+			Red();
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void IncomingCallCancelledByTheCallerIsInViewMissedCalls()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_cancel.xml 127.0.0.1:5060");
+			WaitState("MISSED CALL");
+			SippSucceeds();
+			Reflect.Call(form, "menuItem2_Click", null, EventArgs.Empty);
+			Form missed = (Form)Reflect.Get(form, "missedCallsFrm");
+			ListView list = (ListView)missed.Controls[0];
+			missed.Close();
+			Assert.Single(list.Items);
+			Assert.Equal("sipp", list.Items[0].SubItems[0].Text);
+			Assert.Equal("sip:sipp@127.0.0.1:5070", list.Items[0].SubItems[1].Text);
+		}
+
+		[Theory]
+		[InlineData("secret")]
+		[InlineData("wrong")]
+		public void RegistrationAnswersTheDigestChallengeWithTheAccountPassword(string password)
+		{
+			RegistrySetting settings = RegistrySetting.GetInstance();
+			string address = settings.SipAddress, pw = settings.Password;
+			settings.SipAddress = "user@127.0.0.1:5070";
+			settings.Password = password;
+			try {
+				StartPhone();
+				StartSipp("-sf sipp/reg_auth.xml");
+				// What the window's addSIPAuthentication does at its start.
+				sp.SipUA.Lock();
+				sp.SipUA.Register("sip:" + settings.SipAddress);
+				sp.SipUA.Unlock();
+				SippSucceeds();
+				if (password == "secret")
+					Assert.True(Until(() => sp.SipUA.FindRegistration("sip:user@127.0.0.1:5070").state == 1));
+				else
+					WaitState("Register failed.");
+			} finally {
+				settings.SipAddress = address;
+				settings.Password = pw;
+			}
+		}
+	}
+}
