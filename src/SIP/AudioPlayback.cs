@@ -119,6 +119,12 @@ namespace SIP
 
       int pp, pw, diff;
 
+      // What the mixer holds (such as a local DTMF tone) is added to the received audio.
+      byte[] mix = new byte[data.Length * 2];
+      mixer.Read(mix, 0, mix.Length);
+      for (int i = 0; i < data.Length; i++)
+        data[i] = (short)Math.Max(-32768, Math.Min(32767, data[i] + (short)(mix[i * 2] | (mix[i * 2 + 1] << 8))));
+
       soundBuffer.GetCurrentPosition(out pp, out pw);
       diff = CursorDiff(soundBufSize, pp, soundBufPos);
       soundBuffer.Write(soundBufPos, data, LockFlag.None);
