@@ -590,6 +590,8 @@ namespace BelbeVo
 
 		private void numberButton_Click(object sender, EventArgs e) {
 			display.Input = ((Button) sender).Number;
+			// During a call the key is also sent as telephone-event and its tone played.
+			if(sp.Call != null && sp.Call.connected) sp.PlayDTMF(((Button) sender).Number);
 
 			Sound s = new Sound();
 			// The '*' key plays the '#' beep file, so both keys share one sound.
