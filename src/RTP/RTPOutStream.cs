@@ -209,7 +209,8 @@ namespace RTP
       string     events = "0123456789*#ABCD";
       RTPCodec   codec = this.chan.SpecificCodec("telephone-event");
 
-      if (codec == null) {
+      // Events go only to a remote that accepted telephone-event (it has an outbound type).
+      if (codec == null || codec.outboundType < 0) {
          SIP.Logger.Debug("Could not find codec for telephone-events");
          return;
       }
