@@ -342,7 +342,8 @@ namespace BelbeVo
 			// tracked.
 			this.playback.AddStream(new SIP.AudioStreams.DTMF(c, 1600));
 			if (this.call != null) {
-				this.call.SendDTMF(c, 1600);
+				// 1600 samples of tone at 8 kHz are 200 ms; SendDTMF takes milliseconds.
+				this.call.SendDTMF(c, 200);
 			}
 		}
 		/// <summary>
