@@ -860,12 +860,12 @@ public bool UpdateRTP( Call call, SDP sdp)
 		string fmt = toker.next( ' ');
 		// Get the rtpmap for this fmt if there is one
 		SDPItemAttribute.AttrRtpmap rtpm = sdp.FindMediaRTPMapAttr( media, fmt);
-		if ( rtpm != null) {
+		int type = -1;
+		// A format without an rtpmap is a static payload type, found by its number as in BuildSDP.
+		if ( rtpm != null || int.TryParse( fmt, out type)) {
 			// If there is we find out if we support that encoding
 			config.Lock();
-			// Outbound codecs are mapped only for formats that have an rtpmap. Formats without one
-			// leave no outbound mapping.
-			RTP.AVP avp = config.FindAVP( rtpm.encoding);
+			RTP.AVP avp = rtpm != null ? config.FindAVP( rtpm.encoding) : config.FindAVP( type);
 			if ( avp != null) {
 				try {
 					call.rtpChannel.MapOutboundCodec( avp, int.Parse( fmt));
