@@ -132,16 +132,17 @@ namespace SIP
 				return;
 			}
 
-			// Codecs are accepted if any payload format in the m= line has an rtpmap that matches
-			// a configured audio AVP. The first match is enough, and formats without an rtpmap are
-			// skipped.
+			// Codecs are accepted if any payload format in the m= line matches a configured audio
+			// AVP: by its rtpmap, or by number for a static type without one. The first match is
+			// enough.
 			Tokenizer fmtTokenizer = new Tokenizer(media.fmts);
 			supported = false;
 			while (fmtTokenizer.HasMore()) {
 				fmt = fmtTokenizer.next(' ');
 				rtpmap = sdp.FindMediaRTPMapAttr(media, fmt);
-				if (rtpmap != null) {
-					avp = ua.config.FindAVP(rtpmap.encoding);
+				int type = -1;
+				if (rtpmap != null || int.TryParse(fmt, out type)) {
+					avp = rtpmap != null ? ua.config.FindAVP(rtpmap.encoding) : ua.config.FindAVP(type);
 					if (avp != null && avp.audio == true) {
 						supported = true;
 						break;
