@@ -42,6 +42,9 @@ namespace BelbeVo.Tests
 		{
 			if (!sipp.WaitForExit(10000))
 				sipp.Kill();
+			// Exit takes the phone's lock before the UA's, the BYE handler the other way round.
+			for (int i = 0; i < 100 && sp.Call != null; i++)
+				Thread.Sleep(50);
 			Reflect.Call(form, "miExit_Click", null, EventArgs.Empty);
 			echo.Close();
 			Environment.SetEnvironmentVariable("BELBEVO_CAPTURE_WAV", null);
