@@ -350,13 +350,15 @@ namespace BelbeVo
 		/// EventHandler signature, so it can be attached directly to an event.
 		/// </summary>
 		public void Cleanup(Object sender, EventArgs e) {
-			lock (this) {
-				if (this.sipUA != null) {
-					this.SipUA.Lock();
+			// The UA lock is taken first, as the UA's callbacks take it before this one; exiting
+			// while a BYE arrives then cannot deadlock.
+			if (this.sipUA != null) {
+				this.SipUA.Lock();
+				lock (this) {
 					this.sipUA.Stop();
-					this.SipUA.Unlock();
-					this.D.Write("Softphone stopped.");
 				}
+				this.SipUA.Unlock();
+				this.D.Write("Softphone stopped.");
 			}
 		}
 	}
