@@ -20,20 +20,21 @@ namespace BelbeVo.Tests
 
 		public AccountTests()
 		{
-			StartService();
+			service = StartService(Path.GetTempFileName());
 		}
 
-		void StartService()
+		internal static Process StartService(string data)
 		{
 			string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..");
-			ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(root, "stubs/AccountService/bin/Debug/net48/AccountService.exe") + " http://127.0.0.1:8089/soap/welvotec/ " + Path.GetTempFileName());
+			ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(root, "stubs/AccountService/bin/Debug/net48/AccountService.exe") + " http://127.0.0.1:8089/soap/welvotec/ " + data);
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
-			service = Process.Start(psi);
+			Process service = Process.Start(psi);
 			service.StandardOutput.ReadLine();
 			// The program reads this address from BelbeVo.exe.config; the test runner's domain
 			// has a config of its own.
 			((System.Web.Services.Protocols.SoapHttpClientProtocol)Reflect.Get(WebServiceHandler.GetInstance(), "welvotec")).Url = "http://127.0.0.1:8089/soap/welvotec/";
+			return service;
 		}
 
 		public void Dispose()
@@ -58,7 +59,7 @@ namespace BelbeVo.Tests
 			throw new Exception("no account for " + email);
 		}
 
-		static void Until(Func<bool> done)
+		internal static void Until(Func<bool> done)
 		{
 			for (int i = 0; i < 100 && !done(); i++)
 			{

@@ -140,13 +140,7 @@ namespace BelbeVo.Tests
 		{
 			string data = Path.GetTempFileName();
 			File.WriteAllText(data, "account\t1001\tsecret\tann@example.org\t0701\t\t\t0\tfalse\t1250\n");
-			string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..");
-			ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(root, "stubs/AccountService/bin/Debug/net48/AccountService.exe") + " http://127.0.0.1:8089/soap/welvotec/ " + data);
-			psi.UseShellExecute = false;
-			psi.RedirectStandardOutput = true;
-			service = Process.Start(psi);
-			service.StandardOutput.ReadLine();
-			((System.Web.Services.Protocols.SoapHttpClientProtocol)Reflect.Get(WebServiceHandler.GetInstance(), "welvotec")).Url = "http://127.0.0.1:8089/soap/welvotec/";
+			service = AccountTests.StartService(data);
 			Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Welvotec\\BelbeVo\\settings").DeleteValue("c", false);
 			RegistrySetting settings = Reflect.FreshSettings();
 			settings.Pin = "1001";
@@ -184,15 +178,6 @@ namespace BelbeVo.Tests
 			return (T)Reflect.Get(window, name);
 		}
 
-		static void Until(Func<bool> done)
-		{
-			for (int i = 0; i < 100 && !done(); i++)
-			{
-				Application.DoEvents();
-				Thread.Sleep(50);
-			}
-		}
-
 		[Fact]
 		public void ContactMenuPutsTheChosenNumberIntoTheDisplay()
 		{
@@ -213,9 +198,9 @@ namespace BelbeVo.Tests
 		public void CurrencySkinAndKeyBeepTakeEffectAndAreKept()
 		{
 			Label saldo = (Label)Reflect.Get(Reflect.Get(phone, "display"), "lblSaldo");
-			Until(() => saldo.Text == "$ 12.5");
+			AccountTests.Until(() => saldo.Text == "$ 12.5");
 			Control<ComboBox>("cmbCurrency").SelectedItem = "Swedish Krona";
-			Until(() => saldo.Text != "$ 12.5");
+			AccountTests.Until(() => saldo.Text != "$ 12.5");
 			Assert.Equal("130.62 kr", saldo.Text);
 
 			Image before = phone.BackgroundImage;

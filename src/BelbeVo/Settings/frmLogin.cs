@@ -18,8 +18,10 @@ namespace BelbeVo.Settings
 
 		public frmLogin(string pin, string password)
 		{
-			txtPin = AddField("PIN", 0, pin);
-			txtPassword = AddField("Password", 1, password);
+			txtPin = frmNewContact.AddField(this, "PIN", 0, 80, 160);
+			txtPin.Text = pin;
+			txtPassword = frmNewContact.AddField(this, "Password", 1, 80, 160);
+			txtPassword.Text = password;
 			txtPassword.PasswordChar = '*';
 			lblStatus = new Label();
 			lblStatus.Location = new Point(8, 60);
@@ -42,20 +44,6 @@ namespace BelbeVo.Settings
 			this.ActiveControl = password.Length > 0 ? (Control)btnLogin : txtPassword;
 		}
 
-		private TextBox AddField(string caption, int row, string text)
-		{
-			Label label = new Label();
-			label.Text = caption;
-			label.Location = new Point(8, 10 + row * 25);
-			label.Size = new Size(70, 20);
-			TextBox box = new TextBox();
-			box.Location = new Point(80, 8 + row * 25);
-			box.Size = new Size(160, 20);
-			box.Text = text;
-			this.Controls.Add(label);
-			this.Controls.Add(box);
-			return box;
-		}
 
 		private void btnLogin_Click(object sender, EventArgs e)
 		{

@@ -22,10 +22,10 @@ namespace BelbeVo.Settings
 
 		public frmNewContact()
 		{
-			txtName = AddField("Name", 0);
-			txtLandline = AddField("Landline", 1);
-			txtMobile = AddField("Mobile", 2);
-			txtSip = AddField("Softphone", 3);
+			txtName = AddField(this, "Name", 0, 90, 160);
+			txtLandline = AddField(this, "Landline", 1, 90, 160);
+			txtMobile = AddField(this, "Mobile", 2, 90, 160);
+			txtSip = AddField(this, "Softphone", 3, 90, 160);
 			btnOk = new System.Windows.Forms.Button();
 			btnOk.Text = "OK";
 			btnOk.Location = new Point(90, 112);
@@ -44,17 +44,20 @@ namespace BelbeVo.Settings
 			this.Text = "New contact";
 		}
 
-		private TextBox AddField(string caption, int row)
+		/// <summary>
+		/// A captioned text box in the given row of a dialog; the box starts at left.
+		/// </summary>
+		internal static TextBox AddField(Form form, string caption, int row, int left, int width)
 		{
 			Label label = new Label();
 			label.Text = caption;
 			label.Location = new Point(8, 10 + row * 25);
-			label.Size = new Size(75, 20);
+			label.Size = new Size(left - 15, 20);
 			TextBox box = new TextBox();
-			box.Location = new Point(90, 8 + row * 25);
-			box.Size = new Size(160, 20);
-			this.Controls.Add(label);
-			this.Controls.Add(box);
+			box.Location = new Point(left, 8 + row * 25);
+			box.Size = new Size(width, 20);
+			form.Controls.Add(label);
+			form.Controls.Add(box);
 			return box;
 		}
 

@@ -23,10 +23,10 @@ namespace BelbeVo.Settings
 
 		public frmRegister()
 		{
-			txtEmail = AddField("E-mail", 0);
-			txtMobile = AddField("Mobile", 1);
-			txtLandline = AddField("Landline", 2);
-			txtSip = AddField("SIP address", 3);
+			txtEmail = frmNewContact.AddField(this, "E-mail", 0, 100, 170);
+			txtMobile = frmNewContact.AddField(this, "Mobile", 1, 100, 170);
+			txtLandline = frmNewContact.AddField(this, "Landline", 2, 100, 170);
+			txtSip = frmNewContact.AddField(this, "SIP address", 3, 100, 170);
 			Label label = new Label();
 			label.Text = "Call me on";
 			label.Location = new Point(8, 110);
@@ -61,19 +61,6 @@ namespace BelbeVo.Settings
 			this.Text = "Register";
 		}
 
-		private TextBox AddField(string caption, int row)
-		{
-			Label label = new Label();
-			label.Text = caption;
-			label.Location = new Point(8, 10 + row * 25);
-			label.Size = new Size(85, 20);
-			TextBox box = new TextBox();
-			box.Location = new Point(100, 8 + row * 25);
-			box.Size = new Size(170, 20);
-			this.Controls.Add(label);
-			this.Controls.Add(box);
-			return box;
-		}
 
 		private void btnRegister_Click(object sender, EventArgs e)
 		{
