@@ -1,7 +1,10 @@
 // Stand-in for the welvotec account/billing/callback web service (sign-in and billing
 // stand-in), not the real service. It answers only the SOAP 1.1 rpc/encoded calls that
 // src/BelbeVo/com/welvotec/www/ServiceService.cs makes: register, validateAccount, getCredits,
-// getExchangeRate and dial. Any other method (changeNumber too) is a SOAP fault.
+// getExchangeRate and dial. Any other method (changeNumber too) is a SOAP fault. As a billing
+// stand-in it answers unpaid: dial on an account whose credits are 0 or less is refused with the
+// fault com.welvotec.NoCredits and records nothing. Credits are only set by the admin call below;
+// a dial costs nothing.
 //
 // Run: mono AccountService.exe [prefix] [datafile]
 //   prefix    HttpListener prefix, default http://127.0.0.1:8089/soap/welvotec/
@@ -295,7 +298,8 @@ namespace AccountService
 				mode = pin.Substring(pin.Length - 1);
 				pin = pin.Substring(0, pin.Length - 1);
 			}
-			Login(pin, Arg(args, 1));
+			if(Login(pin, Arg(args, 1)).Credits <= 0)
+				throw new SoapFault("com.welvotec.NoCredits");
 			if(!PhoneForm.IsMatch(number) && !SipUriForm.IsMatch(number))
 				throw new SoapFault("com.welvotec.InvalidPhoneNumber");
 

@@ -132,6 +132,14 @@ namespace BelbeVo.Tests
 			{
 				Display display = (Display)Reflect.Get(form, "display");
 				MulitButton mode = (MulitButton)Reflect.Get(form, "mulitButton1");
+				display.ClearNumberArea();
+				foreach (char c in "46701234567")
+					display.Input = c;
+				Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
+				Assert.Equal("Out of credits.", display.Output);
+				Assert.DoesNotContain(pin, new WebClient().DownloadString(Admin + "dials"));
+
+				new WebClient().UploadString(Admin + "credits?pin=" + pin + "&credits=100", "");
 				string[] steps = {null, "imgPhone_Click", "imgPc_Click"};
 				foreach (string step in steps)
 				{
