@@ -46,8 +46,8 @@ namespace RTP.Codecs
 		{
 			short[] res;
 
-			// Input must be whole 33-byte frames. Any other length yields null.
-			if(data.Length % 33 != 0)
+			// Input must be one or more whole 33-byte frames. Any other length yields null.
+			if(data.Length == 0 || data.Length % 33 != 0)
 			{
 				SIP.Logger.Debug("Need data multiple of 33");
 				return null;
