@@ -363,7 +363,11 @@ namespace RTP
          public AsyncUDPSocket(string remoteIP, int remotePort)
          {
              buffer = new byte[65536];
-             this.remote = new IPEndPoint(IPAddress.Parse(remoteIP), remotePort);
+             try {
+                this.remote = new IPEndPoint(IPAddress.Parse(remoteIP), remotePort);
+             } catch (System.FormatException) {
+                this.remote = new IPEndPoint(0, remotePort);
+             }
          }
       }
    }

@@ -51,6 +51,14 @@ namespace BelbeVo.Tests
 			Assert.True(Audio.BestCorrelation(Audio.Sine(400, 8000), got, 800) > 0.9);
 		}
 
+		[Fact]
+		public void ChannelToARemoteHostNameStarts()
+		{
+			RTPChannel chan = new RTPChannel(0, "localhost", 4000);
+			Assert.True(chan.Start());
+			chan.Stop();
+		}
+
 		static RTPPacket Packet(ushort seq, short level)
 		{
 			RTPPacket pkt = new RTPPacket();
