@@ -59,6 +59,19 @@ namespace BelbeVo.Tests
 			chan.Stop();
 		}
 
+		[Fact]
+		public void ILBCPayloadOfTwoFramesDecodesBoth()
+		{
+			iLBC enc = new iLBC();
+			short[] tone = Audio.Sine(400, 480);
+			byte[] payload = new byte[100];
+			enc.FromLinear(Audio.Bytes(tone, 0, 240)).CopyTo(payload, 0);
+			enc.FromLinear(Audio.Bytes(tone, 240, 240)).CopyTo(payload, 50);
+			short[] got = new iLBC().ToLinear(payload);
+			Assert.Equal(480, got.Length);
+			Assert.True(Audio.BestCorrelation(tone, got, 10) > 0.9);
+		}
+
 		static RTPPacket Packet(ushort seq, short level)
 		{
 			RTPPacket pkt = new RTPPacket();

@@ -54,11 +54,17 @@ namespace RTP.Codecs
 				return null;
 			}
 
-			// Mode 1 is passed to the native decoder. The result is a fixed 240 samples.
-			iLBC_decode(dec, data, decoder, 1);
-			res = new short[240];
-			for(int i = 0; i < 240; i++)
-				res[i] = (short)dec[i];
+			// Mode 1 is passed to the native decoder. Each 50-byte frame gives 240 samples.
+			int n = data.Length / 50;
+			byte[] frame = new byte[50];
+			res = new short[240 * n];
+			for(int f = 0; f < n; f++)
+			{
+				System.Array.Copy(data, f * 50, frame, 0, 50);
+				iLBC_decode(dec, frame, decoder, 1);
+				for(int i = 0; i < 240; i++)
+					res[f * 240 + i] = (short)dec[i];
+			}
 			return res;
 		}
 
