@@ -171,10 +171,10 @@ namespace RTP
       count ++;
    }
 
-   private void Push(byte[] data)
+   private void Push(byte[] data, int offset, int count)
    {
       lock (this) {
-         for (int i = 0; i < data.Length; i++) {
+         for (int i = offset; i < offset + count; i++) {
             this.Push(data[i]);
          }
       }
@@ -194,7 +194,7 @@ namespace RTP
         }
 
         // Push the new data onto the end of our buffer for processing
-        this.Push(buffer);
+        this.Push(buffer, offset, count);
 
         lock (this) {
          // Send out every complete chunk

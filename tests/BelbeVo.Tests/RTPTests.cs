@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using RTP;
 using RTP.Codecs;
@@ -49,6 +51,25 @@ namespace BelbeVo.Tests
 			lock (c.samples) got = c.samples.ToArray();
 			Assert.True(got.Length >= 3000, "delivered " + got.Length);
 			Assert.True(Audio.BestCorrelation(Audio.Sine(400, 8000), got, 800) > 0.9);
+		}
+
+		[Fact]
+		public void WriteSendsOnlyTheGivenRangeOfTheBuffer()
+		{
+			UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+			peer.Client.ReceiveTimeout = 2000;
+			RTPChannel tx = new RTPChannel(0, "127.0.0.1", ((IPEndPoint)peer.Client.LocalEndPoint).Port);
+			tx.AddCodec(new RTPCodec(0, 0, new ULaw(), "pcmu", 8000, 1));
+			Assert.True(tx.Start());
+			short[] tone = Audio.Sine(400, 480);
+			tx.outStream.Write(Audio.Bytes(tone, 0, 480), 320, 320);
+			tx.Stop();
+			IPEndPoint from = null;
+			byte[] p = peer.Receive(ref from);
+			Thread.Sleep(100);
+			Assert.Equal(0, peer.Available);
+			peer.Close();
+			Assert.Equal<byte>(new ULaw().FromLinear(Audio.Bytes(tone, 160, 160)), new ArraySegment<byte>(p, 12, p.Length - 12));
 		}
 
 		[Fact]
