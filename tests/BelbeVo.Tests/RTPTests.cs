@@ -81,6 +81,13 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void ULawSaturatesSamplesNearFullScale()
+		{
+			ULaw ulaw = new ULaw();
+			Assert.Equal(new short[] {32124, -32124, 32124}, ulaw.ToLinear(ulaw.FromLinear(new short[] {32767, -32768, 32700})));
+		}
+
+		[Fact]
 		public void ILBCPayloadOfTwoFramesDecodesBoth()
 		{
 			iLBC enc = new iLBC();

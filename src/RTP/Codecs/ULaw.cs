@@ -90,13 +90,13 @@ namespace RTP.Codecs
 			short		mask;
 			byte	seg;
 			byte	aval;
-			short val = sample;
+			int val = sample;
 
 			if(val < 0)
 			{
 				// The magnitude plus the bias is segmented. A clear sign bit in the output code
 				// marks a negative sample.
-				val = (short)(BIAS - val);
+				val = BIAS - val;
 				mask = 0x7F;
 			}
 			else
