@@ -180,11 +180,23 @@ namespace RTP
                      if (e.ErrorCode == 10048) {
                         retry--;
                         localPort += 2;
+                        if (rtpSock.IsBound) {
+                           rtpSock.Close();
+                           rtpSock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram,
+                              ProtocolType.Udp);
+                        }
                      } else {
                         SIP.Logger.Debug("Failed to bind socket: " + e.Message);
+                        rtpSock.Close();
+                        rtcpSock.Close();
                         return false;
                      }
                   }
+               }
+               if (retry == 0) {
+                  rtpSock.Close();
+                  rtcpSock.Close();
+                  return false;
                }
             } else {
                try {
@@ -193,6 +205,8 @@ namespace RTP
                   rtcpSock.Bind(new IPEndPoint(IPAddress.Any, localPort + 1));
                } catch (SocketException e) {
                   SIP.Logger.Debug("Failed to bind socket: " + e.Message);
+                  rtpSock.Close();
+                  rtcpSock.Close();
                   return false;
                }
             }
