@@ -171,6 +171,7 @@ namespace RTP
    {
       Participant    part = null;
 
+      this.mutex.WaitOne();
       for (int i = 0; i < this.participants.Count; i++) {
          part = (Participant)this.participants[i];
          if (part.ssrc == pkt.ssrc) {
@@ -184,7 +185,6 @@ namespace RTP
          this.participants.Add(part);
       }
 
-      this.mutex.WaitOne();
       part.Process(pkt);
       this.mutex.ReleaseMutex();
    }

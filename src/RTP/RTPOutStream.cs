@@ -51,6 +51,7 @@ namespace RTP
         timestamp = (((uint)rbuf[3]) << 24) + (((uint)rbuf[2]) << 16) +
               (((uint)rbuf[1]) << 8) + rbuf[0];
         timestamp &= 0x7FFFFFFF;
+        rng.Dispose();
      }
 
      public void EnableTelephoneEvent(bool enable)
@@ -212,6 +213,9 @@ namespace RTP
       // Events go only to a remote that accepted telephone-event (it has an outbound type).
       if (codec == null || codec.outboundType < 0) {
          SIP.Logger.Debug("Could not find codec for telephone-events");
+         return;
+      }
+      if (events.IndexOf(key) < 0) {
          return;
       }
       /* Convert duration from ms to 8khz timestamp */

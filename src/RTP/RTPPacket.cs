@@ -110,9 +110,9 @@ namespace RTP
          str += "Seq: " + this.seq + "\n";
          str += "Timestamp: " + this.timestamp + "\n";
          str += "SSRC: " + this.ssrc + "\n";
-         str += "CSRC: " + this.csrc.Length + "\n";
+         str += "CSRC: " + this.cc + "\n";
 
-         for (int i = 0; i < this.csrc.Length; i++) {
+         for (int i = 0; i < this.cc; i++) {
             str += "  " + this.csrc[i] + "\n";
          }
 
