@@ -132,9 +132,13 @@ namespace BelbeVo
 					// Events for any call other than the tracked one are only logged.
 					if (call != this.softphone.call) {
 						this.softphone.D.Write("Completed on unknown call!");
-					}else if (!call.inbound && res.status.Equals("486")) {
+					}else if (!call.inbound) {
+						// Any final failure ends the call and its ringback; 486 also plays the busy
+						// tone.
 						this.softphone.outbRing.StopRing();
-						this.softphone.busyRing.StartRing("sound/busyBeep.wav", 700);
+						if (res.status.Equals("486")) {
+							this.softphone.busyRing.StartRing("sound/busyBeep.wav", 700);
+						}
 						this.softphone.D.Write("Outbound completed: " + res.status);
 						this.softphone.TellStateChange("SIP " + res.reason);
 

@@ -158,6 +158,24 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void DeclinedCallStopsTheRingbackAndTheNextIncomingCallRings()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uas_decline.xml");
+			Dial("service@127.0.0.1:5070");
+			WaitState("SIP Decline");
+			SippSucceeds();
+			int rings = Played("outBeep.wav");
+			StartSipp("-sf sipp/uac_decline.xml 127.0.0.1:5060");
+			WaitState("sipp<sip:sipp@127.0.0.1:5070>");
+			Red();
+			SippSucceeds();
+			// The ringback repeats 4.5 s after the 180 if it was left playing.
+			Thread.Sleep(4500);
+			Assert.Equal(rings, Played("outBeep.wav"));
+		}
+
+		[Fact]
 		public void CallToAHostThatDoesNotResolveShowsTheErrorAndTheNextCallWorks()
 		{
 			StartWindow();
