@@ -190,6 +190,10 @@ namespace BelbeVo
 			public void OutboundTimeout(SIP.Call call) {
 				lock (this.softphone) {
 					this.softphone.D.Write("Outbound timeout");
+					if (call == this.softphone.call) {
+						this.softphone.outbRing.StopRing();
+						this.softphone.call = null;
+					}
 					//update status in the cti..
 					this.softphone.TellStateChange("SIP No answer");
 				}

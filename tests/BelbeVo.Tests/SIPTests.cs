@@ -188,6 +188,27 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void CallNobodyAnswersTimesOutAndTheNextCallWorks()
+		{
+			int t1 = SIP.Timer.T1;
+			// 64*T1 (3.2 s here) is the INVITE's timer.
+			SIP.Timer.T1 = 50;
+			try {
+				StartWindow();
+				StartSipp("-sf sipp/uas_noanswer.xml");
+				Dial("service@127.0.0.1:5070");
+				WaitState("SIP No answer");
+				SippSucceeds();
+				StartSipp("-sf sipp/uas_busy.xml");
+				Dial("service@127.0.0.1:5070");
+				WaitState("SIP Busy Here");
+				SippSucceeds();
+			} finally {
+				SIP.Timer.T1 = t1;
+			}
+		}
+
+		[Fact]
 		public void RedWhileRingingPastTheInviteTimerSendsCancel()
 		{
 			int t1 = SIP.Timer.T1;
