@@ -216,9 +216,9 @@ namespace BelbeVo
 				Sound s = new Sound();
 				s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
 				this.callbackState = CallbackState.GSM;
-				// This raises the event directly with no null check, so a subscriber must be
-				// attached before the user can click.
-				this.CallbackStateChanged(this, e);
+				// The event is raised only when a subscriber is attached.
+				if (this.CallbackStateChanged != null)
+					this.CallbackStateChanged(this, e);
 				this.Invalidate();
 			}
 		}
@@ -230,7 +230,8 @@ namespace BelbeVo
 				Sound s = new Sound();
 				s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
 				this.callbackState = CallbackState.Phone;
-				this.CallbackStateChanged(this, e);
+				if (this.CallbackStateChanged != null)
+					this.CallbackStateChanged(this, e);
 				this.Invalidate();
 			}
 		}
@@ -242,7 +243,8 @@ namespace BelbeVo
 				Sound s = new Sound();
 				s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
 				this.callbackState = CallbackState.PC;
-				this.CallbackStateChanged(this, e);
+				if (this.CallbackStateChanged != null)
+					this.CallbackStateChanged(this, e);
 				this.Invalidate();
 			}
 		}
@@ -264,7 +266,8 @@ namespace BelbeVo
 					// goes below GSM.
 					callbackState--;
 					s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
-					this.CallbackStateChanged(this, e);
+					if (this.CallbackStateChanged != null)
+						this.CallbackStateChanged(this, e);
 					this.Invalidate();
 				}
 			}
@@ -274,7 +277,8 @@ namespace BelbeVo
 				{
 					callbackState++;	
 					s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
-					this.CallbackStateChanged(this, e);
+					if (this.CallbackStateChanged != null)
+						this.CallbackStateChanged(this, e);
 					this.Invalidate();
 				}
 			}

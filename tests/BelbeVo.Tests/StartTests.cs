@@ -39,6 +39,16 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void ModeSwitchWithNoStateHandlerStillSwitches()
+		{
+			MulitButton mode = new MulitButton();
+			Reflect.Call(mode, "imgPc_Click", null, EventArgs.Empty);
+			Assert.Equal(CallbackState.PC, mode.State);
+			Reflect.Call(mode, "MultiButton_OnMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 10, 5, 0));
+			Assert.Equal(CallbackState.Phone, mode.State);
+		}
+
+		[Fact]
 		public void MissedCallsWindowListsNameAddressAndTime()
 		{
 			ArrayList calls = new ArrayList();
