@@ -73,7 +73,10 @@ namespace BelbeVo
 			GraphicsPath gp1 = new GraphicsPath();
 			gp1.AddPolygon(outerRect);
 
-			return new Region(gp1);
+			// The region keeps its own copy of the outline, so the path can go.
+			Region region = new Region(gp1);
+			gp1.Dispose();
+			return region;
 		}
 		/// <summary>
 		/// The Region is set first; if any of the six embedded bitmaps cannot be found, a
@@ -113,6 +116,12 @@ namespace BelbeVo
 				{
 					components.Dispose();
 				}
+				bmpPc.Dispose();
+				bmpPcLit.Dispose();
+				bmpGsm.Dispose();
+				bmpGsmLit.Dispose();
+				bmpPhone.Dispose();
+				bmpPhoneLit.Dispose();
 			}
 			base.Dispose( disposing );
 		}
