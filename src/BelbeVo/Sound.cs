@@ -70,7 +70,7 @@ namespace BelbeVo
 			BelbeVo.Settings.RegistrySetting settings = BelbeVo.Settings.RegistrySetting.GetInstance();
 			if (settings.KeyPressBeep) {
 				Byte[] nameByteArray = new Byte[256];
-				nameByteArray = System.Text.Encoding.ASCII.GetBytes(wfname);
+				nameByteArray = System.Text.Encoding.ASCII.GetBytes(wfname + "\0");
 				Sound.PlaySound(nameByteArray, SoundFlags);
 			}
 		}
@@ -82,7 +82,7 @@ namespace BelbeVo
 		public void Ring() {
 			while (true ) {
 				Byte[] nameByteArray = new Byte[256];
-				nameByteArray = System.Text.Encoding.ASCII.GetBytes(filename);
+				nameByteArray = System.Text.Encoding.ASCII.GetBytes(filename + "\0");
 				Sound.PlaySound(nameByteArray, SND_FILENAME | SND_ASYNC);
 				D.Write("playing "+filename);				
 				Thread.Sleep(ts);

@@ -12,12 +12,12 @@
  *
  * Managed side (src/BelbeVo/Sound.cs):
  *     [DllImport("WinMM.dll")] public static extern bool PlaySound(byte[] wfname, int fuSound);
- * called with Encoding.ASCII.GetBytes(name): the array is exactly the name's length and has
- * NO terminating NUL. Mono passes a blittable byte[] as a pointer to its first element, and
+ * called with Encoding.ASCII.GetBytes(name + "\0"): the name and its terminating NUL. Mono
+ * passes a blittable byte[] as a pointer to its first element, and
  * nothing tells us the length. So the name is read with a heuristic, and never more than
  * NAME_MAX_READ (260, Windows' MAX_PATH) bytes:
  *   - reading stops right after the first ".wav" (case-insensitive) - every name BelbeVo
- *     passes ends in ".wav", so this ends the name exactly where the array ends and no byte
+ *     passes ends in ".wav", so this ends the name exactly where its NUL is and no byte
  *     past the array is read (a name with ".wav" earlier in it, e.g. "x.wav/y.wav", would be
  *     cut after the first one; BelbeVo passes no such name);
  *   - otherwise it stops at the first byte that is not printable ASCII (0x20..0x7e), which
