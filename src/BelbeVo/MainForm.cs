@@ -851,7 +851,9 @@ namespace BelbeVo
 
 		private void miHomePage_Click(object sender, EventArgs e) {
 			RegistrySetting reg = RegistrySetting.GetInstance();
-			string url = "https://www.callnet.example?u=" + reg.Email + "&p=" + reg.Password;
+			// The values are URL-encoded, so a password with '&', '#', '+' or '%' reaches the
+			// account page as it is.
+			string url = "https://www.callnet.example?u=" + Uri.EscapeDataString(reg.Email) + "&p=" + Uri.EscapeDataString(reg.Password);
 			try {
 				System.Diagnostics.Process.Start(url);
 			} catch(System.ComponentModel.Win32Exception w) {
