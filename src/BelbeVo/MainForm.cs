@@ -742,7 +742,9 @@ namespace BelbeVo
 
 				// Get echange rate indicated by webservice method/database, there is no point in loading
 				// the database for nothing...
-				exchangeRate = wsHandler.GetExchangeRate(reg.Pin, reg.Password, reg.Rate);
+				// Each reply keeps its rate to itself: replies come on worker threads, and two
+				// requests (start, saldo click, currency change) can be answered at once.
+				double exchangeRate = wsHandler.GetExchangeRate(reg.Pin, reg.Password, reg.Rate);
 
 				// A negative exchange rate means no rate could be fetched. The saldo shows "?" and
 				// the credits result is never ended here.
