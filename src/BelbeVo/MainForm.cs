@@ -943,10 +943,13 @@ namespace BelbeVo
 		private void MainForm_Load(object sender, System.EventArgs e) {
 			RegistrySetting reg = RegistrySetting.GetInstance();
 			string skin = reg.Skin;
-			// A stored skin is applied without setting the menu check marks; only a first run,
-			// with no stored skin, selects Blue and saves it.
+			// A stored skin is applied and its menu item checked; only a first run, with no
+			// stored skin, selects Blue and saves it.
 			if(skin != string.Empty) {
 				setSkin(skin);
+				foreach(MenuItem item in miSkin.MenuItems) {
+					item.Checked = item.Text.Equals(skin);
+				}
 			} else {
 				setSelectedSkin(miBlueSkin);
 			}
