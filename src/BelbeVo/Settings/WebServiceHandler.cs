@@ -21,8 +21,8 @@ namespace BelbeVo.Settings
 			welvotec = new ServiceService();
 		}
 		/// <summary>
-		/// Maps service fault messages to user text. Unknown messages give an empty string, which
-		/// leaves status empty as on success.
+		/// Maps service fault messages to user text. An unknown message is returned as it is, so
+		/// the failure is not taken for a success.
 		/// </summary>
 		private string parseSoapException(string message) {
 			switch (message) {
@@ -45,7 +45,7 @@ namespace BelbeVo.Settings
 				case "com.welvotec.InvalidSIP":
 					return "Invalid SIP format.";
 			}
-			return String.Empty;
+			return message;
 		}
 
     //used for verification that your pin is correct :)
