@@ -364,6 +364,12 @@ namespace BelbeVo
 				this.SipUA.Lock();
 				lock (this) {
 					this.sipUA.Stop();
+					// Call audio and the tones stop with SIP.
+					this.capture.Stop();
+					this.playback.Stop();
+					this.inbRing.StopRing();
+					this.outbRing.StopRing();
+					this.busyRing.StopRing();
 				}
 				this.SipUA.Unlock();
 				this.D.Write("Softphone stopped.");
