@@ -742,7 +742,9 @@ namespace BelbeVo
 
 				// Get echange rate indicated by webservice method/database, there is no point in loading
 				// the database for nothing...
-				exchangeRate = wsHandler.GetExchangeRate(reg.Pin, reg.Password, reg.Rate);
+				// Each reply keeps its rate to itself: replies come on worker threads, and two
+				// requests (start, saldo click, currency change) can be answered at once.
+				double exchangeRate = wsHandler.GetExchangeRate(reg.Pin, reg.Password, reg.Rate);
 
 				// A negative exchange rate means no rate could be fetched. The saldo shows "?" and
 				// the credits result is never ended here.
@@ -851,7 +853,9 @@ namespace BelbeVo
 
 		private void miHomePage_Click(object sender, EventArgs e) {
 			RegistrySetting reg = RegistrySetting.GetInstance();
-			string url = "https://www.callnet.example?u=" + reg.Email + "&p=" + reg.Password;
+			// The values are URL-encoded, so a password with '&', '#', '+' or '%' reaches the
+			// account page as it is.
+			string url = "https://www.callnet.example?u=" + Uri.EscapeDataString(reg.Email) + "&p=" + Uri.EscapeDataString(reg.Password);
 			try {
 				System.Diagnostics.Process.Start(url);
 			} catch(System.ComponentModel.Win32Exception w) {
@@ -939,10 +943,13 @@ namespace BelbeVo
 		private void MainForm_Load(object sender, System.EventArgs e) {
 			RegistrySetting reg = RegistrySetting.GetInstance();
 			string skin = reg.Skin;
-			// A stored skin is applied without setting the menu check marks; only a first run,
-			// with no stored skin, selects Blue and saves it.
+			// A stored skin is applied and its menu item checked; only a first run, with no
+			// stored skin, selects Blue and saves it.
 			if(skin != string.Empty) {
 				setSkin(skin);
+				foreach(MenuItem item in miSkin.MenuItems) {
+					item.Checked = item.Text.Equals(skin);
+				}
 			} else {
 				setSelectedSkin(miBlueSkin);
 			}

@@ -73,7 +73,10 @@ namespace BelbeVo
 			GraphicsPath gp1 = new GraphicsPath();
 			gp1.AddPolygon(outerRect);
 
-			return new Region(gp1);
+			// The region keeps its own copy of the outline, so the path can go.
+			Region region = new Region(gp1);
+			gp1.Dispose();
+			return region;
 		}
 		/// <summary>
 		/// The Region is set first; if any of the six embedded bitmaps cannot be found, a
@@ -113,6 +116,12 @@ namespace BelbeVo
 				{
 					components.Dispose();
 				}
+				bmpPc.Dispose();
+				bmpPcLit.Dispose();
+				bmpGsm.Dispose();
+				bmpGsmLit.Dispose();
+				bmpPhone.Dispose();
+				bmpPhoneLit.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -216,9 +225,9 @@ namespace BelbeVo
 				Sound s = new Sound();
 				s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
 				this.callbackState = CallbackState.GSM;
-				// This raises the event directly with no null check, so a subscriber must be
-				// attached before the user can click.
-				this.CallbackStateChanged(this, e);
+				// The event is raised only when a subscriber is attached.
+				if (this.CallbackStateChanged != null)
+					this.CallbackStateChanged(this, e);
 				this.Invalidate();
 			}
 		}
@@ -230,7 +239,8 @@ namespace BelbeVo
 				Sound s = new Sound();
 				s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
 				this.callbackState = CallbackState.Phone;
-				this.CallbackStateChanged(this, e);
+				if (this.CallbackStateChanged != null)
+					this.CallbackStateChanged(this, e);
 				this.Invalidate();
 			}
 		}
@@ -242,7 +252,8 @@ namespace BelbeVo
 				Sound s = new Sound();
 				s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
 				this.callbackState = CallbackState.PC;
-				this.CallbackStateChanged(this, e);
+				if (this.CallbackStateChanged != null)
+					this.CallbackStateChanged(this, e);
 				this.Invalidate();
 			}
 		}
@@ -264,7 +275,8 @@ namespace BelbeVo
 					// goes below GSM.
 					callbackState--;
 					s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
-					this.CallbackStateChanged(this, e);
+					if (this.CallbackStateChanged != null)
+						this.CallbackStateChanged(this, e);
 					this.Invalidate();
 				}
 			}
@@ -274,7 +286,8 @@ namespace BelbeVo
 				{
 					callbackState++;	
 					s.Play( "sound/beepMulti.wav", s.SND_FILENAME );
-					this.CallbackStateChanged(this, e);
+					if (this.CallbackStateChanged != null)
+						this.CallbackStateChanged(this, e);
 					this.Invalidate();
 				}
 			}

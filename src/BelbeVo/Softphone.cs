@@ -132,9 +132,13 @@ namespace BelbeVo
 					// Events for any call other than the tracked one are only logged.
 					if (call != this.softphone.call) {
 						this.softphone.D.Write("Completed on unknown call!");
-					}else if (!call.inbound && res.status.Equals("486")) {
+					}else if (!call.inbound) {
+						// Any final failure ends the call and its ringback; 486 also plays the busy
+						// tone.
 						this.softphone.outbRing.StopRing();
-						this.softphone.busyRing.StartRing("sound/busyBeep.wav", 700);
+						if (res.status.Equals("486")) {
+							this.softphone.busyRing.StartRing("sound/busyBeep.wav", 700);
+						}
 						this.softphone.D.Write("Outbound completed: " + res.status);
 						this.softphone.TellStateChange("SIP " + res.reason);
 
@@ -186,6 +190,10 @@ namespace BelbeVo
 			public void OutboundTimeout(SIP.Call call) {
 				lock (this.softphone) {
 					this.softphone.D.Write("Outbound timeout");
+					if (call == this.softphone.call) {
+						this.softphone.outbRing.StopRing();
+						this.softphone.call = null;
+					}
 					//update status in the cti..
 					this.softphone.TellStateChange("SIP No answer");
 				}
@@ -356,6 +364,12 @@ namespace BelbeVo
 				this.SipUA.Lock();
 				lock (this) {
 					this.sipUA.Stop();
+					// Call audio and the tones stop with SIP.
+					this.capture.Stop();
+					this.playback.Stop();
+					this.inbRing.StopRing();
+					this.outbRing.StopRing();
+					this.busyRing.StopRing();
 				}
 				this.SipUA.Unlock();
 				this.D.Write("Softphone stopped.");

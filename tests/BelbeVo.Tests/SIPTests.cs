@@ -158,6 +158,24 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void DeclinedCallStopsTheRingbackAndTheNextIncomingCallRings()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uas_decline.xml");
+			Dial("service@127.0.0.1:5070");
+			WaitState("SIP Decline");
+			SippSucceeds();
+			int rings = Played("outBeep.wav");
+			StartSipp("-sf sipp/uac_decline.xml 127.0.0.1:5060");
+			WaitState("sipp<sip:sipp@127.0.0.1:5070>");
+			Red();
+			SippSucceeds();
+			// The ringback repeats 4.5 s after the 180 if it was left playing.
+			Thread.Sleep(4500);
+			Assert.Equal(rings, Played("outBeep.wav"));
+		}
+
+		[Fact]
 		public void CallToAHostThatDoesNotResolveShowsTheErrorAndTheNextCallWorks()
 		{
 			StartWindow();
@@ -167,6 +185,27 @@ namespace BelbeVo.Tests
 			Dial("service@127.0.0.1:5070");
 			WaitState("SIP Busy Here");
 			SippSucceeds();
+		}
+
+		[Fact]
+		public void CallNobodyAnswersTimesOutAndTheNextCallWorks()
+		{
+			int t1 = SIP.Timer.T1;
+			// 64*T1 (3.2 s here) is the INVITE's timer.
+			SIP.Timer.T1 = 50;
+			try {
+				StartWindow();
+				StartSipp("-sf sipp/uas_noanswer.xml");
+				Dial("service@127.0.0.1:5070");
+				WaitState("SIP No answer");
+				SippSucceeds();
+				StartSipp("-sf sipp/uas_busy.xml");
+				Dial("service@127.0.0.1:5070");
+				WaitState("SIP Busy Here");
+				SippSucceeds();
+			} finally {
+				SIP.Timer.T1 = t1;
+			}
 		}
 
 		[Fact]
