@@ -304,7 +304,6 @@ namespace SIP {
 			type = HeaderType.ProxyAuthenticate;
 			authType = Type.Digest;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -313,7 +312,6 @@ namespace SIP {
 			
 			while (s != null) {
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 				i = var.IndexOf ('=');
 				if (i >= 0) {
 					if (i + 1 >= var.Length)
@@ -444,7 +442,6 @@ namespace SIP {
 
 			type = HeaderType.ProxyAuthorization;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -454,7 +451,6 @@ namespace SIP {
 			while (s != null) {
 
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 
 				i = var.IndexOf ('=');
 				if (i >= 0) {
@@ -587,7 +583,6 @@ namespace SIP {
 			type = HeaderType.WWWAuthenticate;
 			authType = Type.Digest;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -596,7 +591,6 @@ namespace SIP {
 			
 			while (s != null) {
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 				i = var.IndexOf ('=');
 				if (i >= 0) {
 					if (i + 1 >= var.Length)
@@ -729,7 +723,6 @@ namespace SIP {
 
 			type = HeaderType.Authorization;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -739,7 +732,6 @@ namespace SIP {
 			while (s != null) {
 
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 
 				i = var.IndexOf ('=');
 				if (i >= 0) {

@@ -146,11 +146,8 @@ namespace SIP
 					left = data.Substring(index2 + 1);
 					return data.Substring(0, index2);
 				}
-				index1 = data.IndexOf(",", index2);
-				index2 = data.IndexOf("\"", index2);
-				if (index1 >= 0 && (index1 < index2 || index2 < 0)) {
-					index2 = index1;
-				}
+				/* Skip to the closing quote; the loop goes on after it */
+				index2 = data.IndexOf("\"", index2 + 1);
 				if (index2 < 0) {
 					break;
 				}

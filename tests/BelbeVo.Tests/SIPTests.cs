@@ -126,6 +126,12 @@ namespace BelbeVo.Tests
 			return n;
 		}
 
+		// A message as it comes from the network, read by the program's parser.
+		static SIP.Message Received(params string[] lines)
+		{
+			return SIP.Message.Parse(Encoding.ASCII.GetBytes(string.Join("\r\n", lines)));
+		}
+
 		[Fact]
 		public void PcModeCallRingsConnectsAndRedSendsBye()
 		{
@@ -263,6 +269,23 @@ namespace BelbeVo.Tests
 				settings.SipAddress = address;
 				settings.Password = pw;
 			}
+		}
+
+		[Theory]
+		[InlineData("401 Unauthorized", "WWW-Authenticate")]
+		[InlineData("407 Proxy Authentication Required", "Proxy-Authenticate")]
+		public void AChallengeWithAQuotedQopListKeepsEveryValue(string status, string header)
+		{
+			SIP.Message m = Received("SIP/2.0 " + status, "Via: SIP/2.0/UDP 127.0.0.1:5060;branch=z9hG4bK-a",
+				"From: <sip:user@127.0.0.1:5070>;tag=1", "To: <sip:user@127.0.0.1:5070>;tag=2",
+				"Call-ID: 1@127.0.0.1", "CSeq: 1 REGISTER",
+				header + ": Digest realm=\"127.0.0.1:5070\", qop=\"auth,auth-int\", nonce=\"n1\", algorithm=MD5",
+				"Content-Length: 0", "", "");
+			SIP.Header h = m.FindHeader(header == "WWW-Authenticate" ? SIP.Header.HeaderType.WWWAuthenticate : SIP.Header.HeaderType.ProxyAuthenticate, 1);
+			Assert.Equal("127.0.0.1:5070", Reflect.Get(h, "realm"));
+			Assert.Equal("auth,auth-int", Reflect.Get(h, "qop"));
+			Assert.Equal("n1", Reflect.Get(h, "nonce"));
+			Assert.Equal("MD5", Reflect.Get(h, "algorithm"));
 		}
 	}
 }
