@@ -190,7 +190,6 @@ namespace SIP {
 			while (tok.HasMore()) {
 				ViaEntry e = ViaEntry.Parse (tok.next(','));
 				v.Add (e);
-				tok.next(',');
 			}
 			int i;
 

@@ -244,6 +244,18 @@ namespace BelbeVo.Tests
 			Assert.Equal("sip:sipp@127.0.0.1:5070", list.Items[0].SubItems[1].Text);
 		}
 
+		[Fact]
+		public void AnInviteThroughTwoProxiesKeepsBothViaEntries()
+		{
+			SIP.Message m = Received("INVITE sip:service@127.0.0.1:5060 SIP/2.0",
+				"Via: SIP/2.0/UDP 127.0.0.1:5080;branch=z9hG4bK-a, SIP/2.0/UDP 127.0.0.1:5070;branch=z9hG4bK-b",
+				"From: <sip:sipp@127.0.0.1:5070>;tag=1", "To: <sip:service@127.0.0.1:5060>",
+				"Call-ID: 1@127.0.0.1", "CSeq: 1 INVITE", "Content-Length: 0", "", "");
+			SIP.ViaHeader via = (SIP.ViaHeader)m.FindHeader(SIP.Header.HeaderType.Via, 1);
+			Assert.Equal(2, via.entries.Length);
+			Assert.Equal("5070", via.entries[1].hostPort);
+		}
+
 		[Theory]
 		[InlineData("secret")]
 		[InlineData("wrong")]
