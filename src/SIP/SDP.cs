@@ -366,6 +366,7 @@ namespace SIP
 					data = data.Substring(index + 2);
 				} else {
 					item = SDPItem.Parse(data);
+					data = "";
 				}
 				result.items.Add(item);
 			} while(data.Length > 0);

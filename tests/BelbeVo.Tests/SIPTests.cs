@@ -256,6 +256,20 @@ namespace BelbeVo.Tests
 			Assert.Equal("5070", via.entries[1].hostPort);
 		}
 
+		[Fact]
+		public void AnOfferWhoseLastLineHasNoLineBreakIsRead()
+		{
+			string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio 6000 RTP/AVP 0";
+			SIP.Message m = null;
+			Thread t = new Thread(() => m = Received("INVITE sip:service@127.0.0.1:5060 SIP/2.0",
+				"Via: SIP/2.0/UDP 127.0.0.1:5070;branch=z9hG4bK-a", "From: <sip:sipp@127.0.0.1:5070>;tag=1",
+				"To: <sip:service@127.0.0.1:5060>", "Call-ID: 1@127.0.0.1", "CSeq: 1 INVITE",
+				"Content-Type: application/sdp", "Content-Length: " + sdp.Length, "", sdp)) { IsBackground = true };
+			t.Start();
+			Assert.True(t.Join(5000), "the offer was still being read after 5 s");
+			Assert.Equal("6000", ((SIP.SDPItemMedia)m.sdp.FindItem('m', 1)).port);
+		}
+
 		[Theory]
 		[InlineData("secret")]
 		[InlineData("wrong")]
