@@ -230,6 +230,7 @@ namespace SIP
       {
         addr.uri = "";
         addr.displayName = "";
+        addr.ParseURI(addr.uri);
         return addr;
       }
 
@@ -275,6 +276,7 @@ namespace SIP
         addr.displayName = null;
         addr.uri = (data);
       }
+      addr.ParseURI(addr.uri);
 
       return addr;
     }

@@ -84,7 +84,7 @@ namespace SIP {
 		public string		trans = null;
 		public string		host = null;
 		public string		hostPort = null;
-		public ArrayList	parameters = null;
+		public ArrayList	parameters = new ArrayList ();
 
 		public ViaEntry () {}
 

@@ -49,10 +49,11 @@ namespace SIP
     }
 
     /// <summary>
-    /// Used when building a To header. The type field is not set here.
+    /// Used when building a To header.
     /// </summary>
     public ToHeader(Address to, string tag) 
     {
+      type = Header.HeaderType.To;
       this.to = to;
       this.tag = tag;
     }
