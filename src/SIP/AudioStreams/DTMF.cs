@@ -148,7 +148,7 @@ namespace SIP.AudioStreams
 			{
 				int i;
 				for(i = 0; i < length; i++)
-					buf[i] = 0;
+					buf[offset + i] = 0;
 
 				return i;
 			}
@@ -179,8 +179,8 @@ namespace SIP.AudioStreams
 				else if(it < -32768)
 					it = -32768; 
 				// Low byte first, giving little-endian order.
-				buf[x++] = (byte)(it & 0xFF);
-				buf[x++] = (byte)((it >> 8) & 0xFF);
+				buf[offset + x++] = (byte)(it & 0xFF);
+				buf[offset + x++] = (byte)((it >> 8) & 0xFF);
 				pos++;
 			}
 			return x;

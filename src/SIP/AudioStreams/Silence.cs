@@ -69,7 +69,7 @@ namespace SIP.AudioStreams
 		/// </summary>
 		public override int Read(byte[] buf, int offset, int length)
 		{
-			for(int i = offset; i < length; i++)
+			for(int i = offset; i < offset + length; i++)
 				buf[i] = 0;
 				
 
