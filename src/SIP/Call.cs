@@ -62,7 +62,7 @@ namespace SIP
       this.callId = cid.callId;
       this.canceled = false;
       this.active = false;
-      this.inbound = false;
+      this.inbound = true;
       this.connected = false;
       this.srvProxyAuth = false;
       this.srvWWWAuth = false;

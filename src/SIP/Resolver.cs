@@ -27,10 +27,10 @@ namespace SIP
 			}
 			// Check for an explicit IP address, otherwise do a DNS lookup
 			try {
-				// This write happens outside the lock, so a concurrent resolve of the same literal
-				// may race on the table.
-				table[host] = IPAddress.Parse(host);
-				return (IPAddress)table[host];
+				lock(table) {
+					table[host] = IPAddress.Parse(host);
+					return (IPAddress)table[host];
+				}
 			} catch (FormatException){
 			}
 			try 

@@ -1135,7 +1135,7 @@ namespace SIP {
 			string s = "";
 			Encoding e = new ASCIIEncoding();
 			for (int i=0; i<headers.Count; i++) {
-				if (headers[i] != null)
+				if (headers[i] != null && ((Header) headers[i]).type != Header.HeaderType.ContentLength)
 					s += headers[i].ToString() + "\r\n";
 			}
 			return s;

@@ -37,14 +37,14 @@ namespace SIP
 		}
 
 		/// <summary>
-		/// The delay doubles per call until it reaches or passes the roof, then stays at the roof:
-		/// with 500 and 4000 it gives 500, 1000, 2000, 4000, 4000.
+		/// The delay doubles per call until it reaches the roof, then stays at the roof: with 500
+		/// and 4000 it gives 500, 1000, 2000, 4000, 4000; with 3000 and 4000, 3000, 4000.
 		/// </summary>
 		public override DateTime Next()
 		{
 			DateTime res = DateTime.Now.AddMilliseconds(current);
 			if( current < roof ) {
-				current = current * 2;
+				current = Math.Min(current * 2, roof);
 			} else {
 				current = roof;
 			}
