@@ -37,8 +37,8 @@ namespace SIP
 		}
 
 		/// <summary>
-		/// The delay doubles per call until it reaches the roof, then stays at the roof: with 500
-		/// and 4000 it gives 500, 1000, 2000, 4000, 4000; with 3000 and 4000, 3000, 4000.
+		/// The delay doubles per call up to the roof, then stays at the roof: with 500 and 4000 it
+		/// gives 500, 1000, 2000, 4000, 4000, and with 3000 and 4000 it gives 3000, 4000, 4000.
 		/// </summary>
 		public override DateTime Next()
 		{
