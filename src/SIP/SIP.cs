@@ -84,7 +84,7 @@ namespace SIP {
 		public string		trans = null;
 		public string		host = null;
 		public string		hostPort = null;
-		public ArrayList	parameters = null;
+		public ArrayList	parameters = new ArrayList ();
 
 		public ViaEntry () {}
 
@@ -190,7 +190,6 @@ namespace SIP {
 			while (tok.HasMore()) {
 				ViaEntry e = ViaEntry.Parse (tok.next(','));
 				v.Add (e);
-				tok.next(',');
 			}
 			int i;
 
@@ -304,7 +303,6 @@ namespace SIP {
 			type = HeaderType.ProxyAuthenticate;
 			authType = Type.Digest;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -313,7 +311,6 @@ namespace SIP {
 			
 			while (s != null) {
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 				i = var.IndexOf ('=');
 				if (i >= 0) {
 					if (i + 1 >= var.Length)
@@ -444,7 +441,6 @@ namespace SIP {
 
 			type = HeaderType.ProxyAuthorization;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -454,7 +450,6 @@ namespace SIP {
 			while (s != null) {
 
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 
 				i = var.IndexOf ('=');
 				if (i >= 0) {
@@ -587,7 +582,6 @@ namespace SIP {
 			type = HeaderType.WWWAuthenticate;
 			authType = Type.Digest;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -596,7 +590,6 @@ namespace SIP {
 			
 			while (s != null) {
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 				i = var.IndexOf ('=');
 				if (i >= 0) {
 					if (i + 1 >= var.Length)
@@ -729,7 +722,6 @@ namespace SIP {
 
 			type = HeaderType.Authorization;
 			orig = data;
-			Tokenizer tok = new Tokenizer (data);
 
 			int i;
 			string var, content;
@@ -739,7 +731,6 @@ namespace SIP {
 			while (s != null) {
 
 				var = (Util.NextQuotedOrNot (s, out s));
-				var = tok.next(',');
 
 				i = var.IndexOf ('=');
 				if (i >= 0) {
@@ -1144,7 +1135,7 @@ namespace SIP {
 			string s = "";
 			Encoding e = new ASCIIEncoding();
 			for (int i=0; i<headers.Count; i++) {
-				if (headers[i] != null)
+				if (headers[i] != null && ((Header) headers[i]).type != Header.HeaderType.ContentLength)
 					s += headers[i].ToString() + "\r\n";
 			}
 			return s;

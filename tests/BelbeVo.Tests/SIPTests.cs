@@ -126,6 +126,12 @@ namespace BelbeVo.Tests
 			return n;
 		}
 
+		// A message as it comes from the network, read by the program's parser.
+		static SIP.Message Received(params string[] lines)
+		{
+			return SIP.Message.Parse(Encoding.ASCII.GetBytes(string.Join("\r\n", lines)));
+		}
+
 		[Fact]
 		public void PcModeCallRingsConnectsAndRedSendsBye()
 		{
@@ -277,6 +283,32 @@ namespace BelbeVo.Tests
 			Assert.Equal("sip:sipp@127.0.0.1:5070", list.Items[0].SubItems[1].Text);
 		}
 
+		[Fact]
+		public void AnInviteThroughTwoProxiesKeepsBothViaEntries()
+		{
+			SIP.Message m = Received("INVITE sip:service@127.0.0.1:5060 SIP/2.0",
+				"Via: SIP/2.0/UDP 127.0.0.1:5080;branch=z9hG4bK-a, SIP/2.0/UDP 127.0.0.1:5070;branch=z9hG4bK-b",
+				"From: <sip:sipp@127.0.0.1:5070>;tag=1", "To: <sip:service@127.0.0.1:5060>",
+				"Call-ID: 1@127.0.0.1", "CSeq: 1 INVITE", "Content-Length: 0", "", "");
+			SIP.ViaHeader via = (SIP.ViaHeader)m.FindHeader(SIP.Header.HeaderType.Via, 1);
+			Assert.Equal(2, via.entries.Length);
+			Assert.Equal("5070", via.entries[1].hostPort);
+		}
+
+		[Fact]
+		public void AnOfferWhoseLastLineHasNoLineBreakIsRead()
+		{
+			string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio 6000 RTP/AVP 0";
+			SIP.Message m = null;
+			Thread t = new Thread(() => m = Received("INVITE sip:service@127.0.0.1:5060 SIP/2.0",
+				"Via: SIP/2.0/UDP 127.0.0.1:5070;branch=z9hG4bK-a", "From: <sip:sipp@127.0.0.1:5070>;tag=1",
+				"To: <sip:service@127.0.0.1:5060>", "Call-ID: 1@127.0.0.1", "CSeq: 1 INVITE",
+				"Content-Type: application/sdp", "Content-Length: " + sdp.Length, "", sdp)) { IsBackground = true };
+			t.Start();
+			Assert.True(t.Join(5000), "the offer was still being read after 5 s");
+			Assert.Equal("6000", ((SIP.SDPItemMedia)m.sdp.FindItem('m', 1)).port);
+		}
+
 		[Theory]
 		[InlineData("secret")]
 		[InlineData("wrong")]
@@ -302,6 +334,23 @@ namespace BelbeVo.Tests
 				settings.SipAddress = address;
 				settings.Password = pw;
 			}
+		}
+
+		[Theory]
+		[InlineData("401 Unauthorized", "WWW-Authenticate")]
+		[InlineData("407 Proxy Authentication Required", "Proxy-Authenticate")]
+		public void AChallengeWithAQuotedQopListKeepsEveryValue(string status, string header)
+		{
+			SIP.Message m = Received("SIP/2.0 " + status, "Via: SIP/2.0/UDP 127.0.0.1:5060;branch=z9hG4bK-a",
+				"From: <sip:user@127.0.0.1:5070>;tag=1", "To: <sip:user@127.0.0.1:5070>;tag=2",
+				"Call-ID: 1@127.0.0.1", "CSeq: 1 REGISTER",
+				header + ": Digest realm=\"127.0.0.1:5070\", qop=\"auth,auth-int\", nonce=\"n1\", algorithm=MD5",
+				"Content-Length: 0", "", "");
+			SIP.Header h = m.FindHeader(header == "WWW-Authenticate" ? SIP.Header.HeaderType.WWWAuthenticate : SIP.Header.HeaderType.ProxyAuthenticate, 1);
+			Assert.Equal("127.0.0.1:5070", Reflect.Get(h, "realm"));
+			Assert.Equal("auth,auth-int", Reflect.Get(h, "qop"));
+			Assert.Equal("n1", Reflect.Get(h, "nonce"));
+			Assert.Equal("MD5", Reflect.Get(h, "algorithm"));
 		}
 	}
 }
