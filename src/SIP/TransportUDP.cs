@@ -223,6 +223,11 @@ namespace SIP
 		public override bool Send(IPAddress ip, int port, Message msg)
 		{
 			Lock();
+			if (sock == null)
+			{
+				Unlock();
+				return false;
+			}
 			if (msg.type == Message.MessageType.Request)
 			{
 				RequestMessage rm;
@@ -243,7 +248,16 @@ namespace SIP
 			}
 			EndPoint ep;
 			ep = new IPEndPoint(ip, port);
-			sock.SendTo(msg.Assemble(), ep);
+			try
+			{
+				sock.SendTo(msg.Assemble(), ep);
+			}
+			catch (SocketException se)
+			{
+				Logger.Debug("Exception: " + se);
+				Unlock();
+				return false;
+			}
 			Unlock();
 			return true;
 		}

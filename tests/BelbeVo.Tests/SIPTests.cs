@@ -170,6 +170,19 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void CallToAnUnreachableNetworkShowsTheErrorAndTheNextCallWorks()
+		{
+			StartWindow();
+			// Only loopback is up here, so the INVITE to 10.1.2.3 cannot be sent.
+			Dial("service@10.1.2.3");
+			Assert.StartsWith("Error calling sip:service@10.1.2.3", ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
+			StartSipp("-sf sipp/uas_busy.xml");
+			Dial("service@127.0.0.1:5070");
+			WaitState("SIP Busy Here");
+			SippSucceeds();
+		}
+
+		[Fact]
 		public void RedWhileRingingPastTheInviteTimerSendsCancel()
 		{
 			int t1 = SIP.Timer.T1;
