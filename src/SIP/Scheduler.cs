@@ -170,7 +170,12 @@ namespace SIP
 						// holding the UA lock can still schedule without deadlock.
 						Unlock();
 						ua.Lock();
-						current.callback.Callback(current.arg, this);
+						try {
+							current.callback.Callback(current.arg, this);
+						} catch (Exception e) {
+							// A failed event must not keep the UA lock or end this thread.
+							Logger.Log(LogLevel.ERROR, "Scheduled event failed: " + e);
+						}
 						ua.Unlock();
 						Lock();
 					} else {
