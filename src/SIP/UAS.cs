@@ -343,8 +343,8 @@ namespace SIP
 
 					ua.Canceled(call);
 				} else {
-					// This 481 is built but never sent, so the CANCEL gets no answer.
 					res = BuildResponse("481", "Call/Transaction Does Not Exist", req);
+					trans.LocalResponse(res);
 				}
 			} else {
 				res = BuildResponse("405", "Method Not Allowed", req);

@@ -251,6 +251,14 @@ namespace BelbeVo.Tests
 			Assert.Equal("sip:sipp@127.0.0.1:5070", list.Items[0].SubItems[1].Text);
 		}
 
+		[Fact]
+		public void CancelCrossingTheRefusalOfAnIncomingCallGets481()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_cancel_late.xml 127.0.0.1:5060");
+			SippSucceeds();
+		}
+
 		[Theory]
 		[InlineData("secret")]
 		[InlineData("wrong")]
