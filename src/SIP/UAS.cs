@@ -169,6 +169,9 @@ namespace SIP
 
 			call.inbound = true;
 			call.localTag = ua.CreateTag();
+			// The local tag goes on the INVITE's To, which BuildResponse copies, so the 180, 486,
+			// 487 and 603 carry it too.
+			toHeader.tag = call.localTag;
 			// The local tag has to be set before AddCall, because calls are looked up later by
 			// Call-ID plus both tags.
 			ua.AddCall(call);
