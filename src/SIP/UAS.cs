@@ -697,9 +697,12 @@ namespace SIP
 					break;
 				  case "REGISTER":
 					state = State.Trying;
+					ua.uas.HandleUnsupported(req, this, "405", "Method Not Allowed");
 					break;
 				  case "OPTIONS":
 					state = State.Trying;
+					// Answered 200 with the Allow list that HandleUnsupported adds.
+					ua.uas.HandleUnsupported(req, this, "200", "OK");
 					break;
 				  case "CANCEL":
 					state = State.Trying;

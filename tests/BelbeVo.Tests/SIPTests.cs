@@ -252,6 +252,14 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void OptionsFromAPeerGets200AndRegisterGets405()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_options.xml 127.0.0.1:5060");
+			SippSucceeds();
+		}
+
+		[Fact]
 		public void CancelCrossingTheRefusalOfAnIncomingCallGets481()
 		{
 			StartWindow();
