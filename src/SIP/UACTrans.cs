@@ -176,8 +176,8 @@ namespace SIP {
 			Transport trans;
 			System.Net.IPAddress addr;
 			
-			// With no proxy configured, the destination comes from the request URI. With a proxy,
-			// every request goes to the proxy host and port.
+			// With no proxy configured, the destination comes from the first Route, else from the
+			// request URI. With a proxy, every request goes to the proxy host and port.
 			if (ua.config.proxy == null) {
 				RouteHeader rh = (RouteHeader)msg.FindHeader(Header.HeaderType.Route, 1);
 				if (rh != null && rh.routes.Count > 0) {
@@ -185,16 +185,16 @@ namespace SIP {
 				} else {
 					host = msg.reqURI;
 				}
-				start = msg.reqURI.IndexOf(":");
+				start = host.IndexOf(":");
 				if (start < 0)
 					start = 0;
 				else
 					start++;
-				int s = msg.reqURI.IndexOf("@", start);
+				int s = host.IndexOf("@", start);
 				if (s < 0) {
-					host = msg.reqURI.Substring(start);
+					host = host.Substring(start);
 				} else {
-					host = msg.reqURI.Substring(s + 1);
+					host = host.Substring(s + 1);
 				}
 	
 				s = host.IndexOf(";");

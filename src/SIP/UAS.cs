@@ -184,10 +184,8 @@ namespace SIP
 				call.contact = contactHeader.contacts[0].contact.uri;
 			}
 			int hdrIdx = 1;
-			// Record-Route is read from the 100 response built above. That response only holds
-			// headers copied from the request, so it has no Record-Route and no routes are added
-			// here.
-			while ((recRouteHdr = (RecordRouteHeader)res.FindHeader(Header.HeaderType.RecordRoute, hdrIdx)) != null) {
+			// The route set is every Record-Route of the INVITE, in order.
+			while ((recRouteHdr = (RecordRouteHeader)req.FindHeader(Header.HeaderType.RecordRoute, hdrIdx)) != null) {
 				foreach (Address route in recRouteHdr.routes) {
 				  call.AddRoute(route);
 				}

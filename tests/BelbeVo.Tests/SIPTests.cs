@@ -226,6 +226,18 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void IncomingCallThroughAProxyIsHungUpAlongItsRecordRoute()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_route.xml 127.0.0.1:5060");
+			WaitState("sipp<sip:sipp@127.0.0.1:5070>");
+			Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
+			WaitState("SIP Connected");
+			Red();
+			SippSucceeds();
+		}
+
+		[Fact]
 		public void IncomingCallRejectedWithRedGets603()
 		{
 			StartWindow();
