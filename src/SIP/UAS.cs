@@ -53,9 +53,9 @@ namespace SIP
 		}
 
 		/// <summary>
-		/// Checks an incoming INVITE in a fixed order: Content-Type present, re-INVITE, SDP type,
-		/// media line, RTP/AVP transport, then a shared audio codec. Any failure sends a final
-		/// error and returns before a Call is created.
+		/// Checks an incoming INVITE in a fixed order: re-INVITE, then, when it has a body type,
+		/// SDP type, media line, RTP/AVP transport and a shared audio codec. Any failure sends a
+		/// final error and returns before a Call is created.
 		/// </summary>
 		public void HandleInvite(RequestMessage req, UASTrans trans)
 		{
@@ -85,12 +85,6 @@ namespace SIP
 			subjHeader = (SubjectHeader)req.FindHeader(Header.HeaderType.Subject, 1);
 			contentTypeHeader = (ContentTypeHeader)req.FindHeader(Header.HeaderType.ContentType, 1);
 
-			// The check is thrown instead of answered, so an INVITE without a body type gets no
-			// SIP response from this method.
-			if (contentTypeHeader == null) {
-				throw new Exception("Missing content-type in INVITE");
-			}
-
 			// Tags on both sides mean a request inside an existing dialog. A known call still gets
 			// 488 because re-INVITE is not handled, and an unknown one gets 481.
 			if (toHeader.tag != null && fromHeader.tag != null) {
@@ -106,55 +100,59 @@ namespace SIP
 				return;
 			}
 
-			if (contentTypeHeader.content.ToLower().CompareTo("application/sdp") != 0) {
-				res = BuildResponse("415", "Unsupported Media Type", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				trans.LocalResponse(res);
-				return;
-			}
+			// An INVITE without a body type carries no offer: the SDP checks are skipped, and
+			// AcceptCall makes the offer in the 200.
+			if (contentTypeHeader != null) {
+				if (contentTypeHeader.content.ToLower().CompareTo("application/sdp") != 0) {
+					res = BuildResponse("415", "Unsupported Media Type", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					trans.LocalResponse(res);
+					return;
+				}
 
-			// The body is read as ASCII, and only the first media line is looked at; any later m=
-			// lines are ignored.
-			sdp = SDP.Parse(Encoding.ASCII.GetString(req.body));
-			media = (SDPItemMedia)sdp.FindItem('m', 1);
-			if (media == null) {
-				res = BuildResponse("606", "Not Acceptable Here", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				res.AddHeaderLast(Header.Parse("Warning: Missing media item ('m') in SDP"));
-				trans.LocalResponse(res);
-				return;
-			}
-			if (media.transport.ToLower().CompareTo("rtp/avp") != 0) {
-				res = BuildResponse("488", "Not Acceptable Here", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				res.AddHeaderLast(Header.Parse("Warning: Only supported SDP media type is RTP/AVP"));
-				trans.LocalResponse(res);
-				return;
-			}
+				// The body is read as ASCII, and only the first media line is looked at; any later m=
+				// lines are ignored.
+				sdp = SDP.Parse(Encoding.ASCII.GetString(req.body));
+				media = (SDPItemMedia)sdp.FindItem('m', 1);
+				if (media == null) {
+					res = BuildResponse("606", "Not Acceptable Here", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					res.AddHeaderLast(Header.Parse("Warning: Missing media item ('m') in SDP"));
+					trans.LocalResponse(res);
+					return;
+				}
+				if (media.transport.ToLower().CompareTo("rtp/avp") != 0) {
+					res = BuildResponse("488", "Not Acceptable Here", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					res.AddHeaderLast(Header.Parse("Warning: Only supported SDP media type is RTP/AVP"));
+					trans.LocalResponse(res);
+					return;
+				}
 
-			// Codecs are accepted if any payload format in the m= line matches a configured audio
-			// AVP: by its rtpmap, or by number for a static type without one. The first match is
-			// enough.
-			Tokenizer fmtTokenizer = new Tokenizer(media.fmts);
-			supported = false;
-			while (fmtTokenizer.HasMore()) {
-				fmt = fmtTokenizer.next(' ');
-				rtpmap = sdp.FindMediaRTPMapAttr(media, fmt);
-				int type = -1;
-				if (rtpmap != null || int.TryParse(fmt, out type)) {
-					avp = rtpmap != null ? ua.config.FindAVP(rtpmap.encoding) : ua.config.FindAVP(type);
-					if (avp != null && avp.audio == true) {
-						supported = true;
-						break;
+				// Codecs are accepted if any payload format in the m= line matches a configured audio
+				// AVP: by its rtpmap, or by number for a static type without one. The first match is
+				// enough.
+				Tokenizer fmtTokenizer = new Tokenizer(media.fmts);
+				supported = false;
+				while (fmtTokenizer.HasMore()) {
+					fmt = fmtTokenizer.next(' ');
+					rtpmap = sdp.FindMediaRTPMapAttr(media, fmt);
+					int type = -1;
+					if (rtpmap != null || int.TryParse(fmt, out type)) {
+						avp = rtpmap != null ? ua.config.FindAVP(rtpmap.encoding) : ua.config.FindAVP(type);
+						if (avp != null && avp.audio == true) {
+							supported = true;
+							break;
+						}
 					}
 				}
-			}
-			if (supported == false) {
-				res = BuildResponse("488", "Not Acceptable Here", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				res.AddHeaderLast(Header.Parse("Warning: No common codecs for session"));
-				trans.LocalResponse(res);
-				return;
+				if (supported == false) {
+					res = BuildResponse("488", "Not Acceptable Here", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					res.AddHeaderLast(Header.Parse("Warning: No common codecs for session"));
+					trans.LocalResponse(res);
+					return;
+				}
 			}
 			// 100 Trying is sent only after every rejection check, so a refused INVITE never gets
 			// a provisional response first.
@@ -267,6 +265,10 @@ namespace SIP
 			trans2 = ua.transactions.FindUASTrans(call.transactionId);
 			if (trans2 != null) {
 				ua.transactions.Remove(trans2);
+			}
+			// The answer to an offer made in the 200 comes in the ACK.
+			if (call.remoteSDP == null && req.sdp != null) {
+				ua.UpdateRTP(call, req.sdp);
 			}
 			if (call.accepted == true) {
 				ua.Connected(call);
@@ -386,10 +388,10 @@ namespace SIP
 			}
 			// The call is started before BuildSDP, so the SDP can use the call's RTP state.
 			call.Start();
-			// With no offer in the INVITE, this builds a fresh SDP offer, but no Content-Type
-			// header is added on this path.
+			// With no offer in the INVITE, this builds a fresh SDP offer.
 			if (call.invite.body == null || call.invite.body.Length == 0) {
 				res.body = ua.BuildSDP(call);
+				res.AddHeaderLast(Header.Parse("Content-Type: application/sdp"));
 			} else {
 				res.body = ua.BuildSDP(SDP.Parse(Encoding.ASCII.GetString(call.invite.body)), call);
 				res.AddHeaderLast(Header.Parse("Content-Type: application/sdp"));
@@ -410,7 +412,10 @@ namespace SIP
 				call.rtpChannel.AddCodec(rtpCodec);
 			}
 
-			ua.UpdateRTP(call, call.remoteSDP);
+			// With no offer in the INVITE, the remote media comes with the answer in the ACK.
+			if (call.remoteSDP != null) {
+				ua.UpdateRTP(call, call.remoteSDP);
+			}
 			call.accepted = true;
 			trans.LocalResponse(res);
 			return true;
