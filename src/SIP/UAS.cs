@@ -115,7 +115,7 @@ namespace SIP
 				sdp = SDP.Parse(Encoding.ASCII.GetString(req.body));
 				media = (SDPItemMedia)sdp.FindItem('m', 1);
 				if (media == null) {
-					res = BuildResponse("606", "Not Acceptable Here", req);
+					res = BuildResponse("488", "Not Acceptable Here", req);
 					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
 					res.AddHeaderLast(Header.Parse("Warning: Missing media item ('m') in SDP"));
 					trans.LocalResponse(res);
@@ -780,8 +780,8 @@ namespace SIP
 		/// <summary>
 		/// Sends a response and moves the state. On INVITE, a 1xx keeps Proceeding and a final
 		/// moves to Completed. On other methods, a 1xx goes to Proceeding and a final goes to
-		/// Completed and ends after 64*T1. A response in Trying for an INVITE transaction is
-		/// dropped.
+		/// Completed. Either way a final ends the transaction after 64*T1. A response in Trying
+		/// for an INVITE transaction is dropped.
 		/// </summary>
 		public bool LocalResponse(ResponseMessage res)
 		{
@@ -807,6 +807,7 @@ namespace SIP
 				} else {
 					state = State.Completed;
 					lastRes = res;
+					ScheduleTerminate(Timer.T1 * 64);
 				}
 				if (SendMessage(res) == false) {
 					return false;
