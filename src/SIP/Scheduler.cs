@@ -121,7 +121,6 @@ namespace SIP
 			if( thread != null ) {
 				running = false;
 				Wakeup();
-				thread = null;
 			}
 			Unlock();
 		}
@@ -194,6 +193,8 @@ namespace SIP
 					Lock();
 				}
 			}
+			// Cleared under the lock, so a Start before this point keeps this thread running.
+			thread = null;
 			Unlock();
 			Logger.Debug("Terminating scheduler");
 		}

@@ -526,7 +526,8 @@ namespace SIP {
 						retransmitMsg = req;
 						ScheduleRetransmit(Timer.T1, Timer.T2, req);
 						ScheduleTerminate(Timer.T1 * 64);
-					} else if (req.method.Equals("REGISTER")) {
+					} else {
+						// REGISTER and any other request
 						state = State.Trying;
 						if (!SendMessage(req))
 							return false;
