@@ -121,7 +121,6 @@ namespace SIP
 			if( thread != null ) {
 				running = false;
 				Wakeup();
-				thread = null;
 			}
 			Unlock();
 		}
@@ -170,7 +169,12 @@ namespace SIP
 						// holding the UA lock can still schedule without deadlock.
 						Unlock();
 						ua.Lock();
-						current.callback.Callback(current.arg, this);
+						try {
+							current.callback.Callback(current.arg, this);
+						} catch (Exception e) {
+							// A failed event must not keep the UA lock or end this thread.
+							Logger.Log(LogLevel.ERROR, "Scheduled event failed: " + e);
+						}
 						ua.Unlock();
 						Lock();
 					} else {
@@ -189,6 +193,8 @@ namespace SIP
 					Lock();
 				}
 			}
+			// Cleared under the lock, so a Start before this point keeps this thread running.
+			thread = null;
 			Unlock();
 			Logger.Debug("Terminating scheduler");
 		}

@@ -53,9 +53,9 @@ namespace SIP
 		}
 
 		/// <summary>
-		/// Checks an incoming INVITE in a fixed order: Content-Type present, re-INVITE, SDP type,
-		/// media line, RTP/AVP transport, then a shared audio codec. Any failure sends a final
-		/// error and returns before a Call is created.
+		/// Checks an incoming INVITE in a fixed order: re-INVITE, then, when it has a body type,
+		/// SDP type, media line, RTP/AVP transport and a shared audio codec. Any failure sends a
+		/// final error and returns before a Call is created.
 		/// </summary>
 		public void HandleInvite(RequestMessage req, UASTrans trans)
 		{
@@ -85,12 +85,6 @@ namespace SIP
 			subjHeader = (SubjectHeader)req.FindHeader(Header.HeaderType.Subject, 1);
 			contentTypeHeader = (ContentTypeHeader)req.FindHeader(Header.HeaderType.ContentType, 1);
 
-			// The check is thrown instead of answered, so an INVITE without a body type gets no
-			// SIP response from this method.
-			if (contentTypeHeader == null) {
-				throw new Exception("Missing content-type in INVITE");
-			}
-
 			// Tags on both sides mean a request inside an existing dialog. A known call still gets
 			// 488 because re-INVITE is not handled, and an unknown one gets 481.
 			if (toHeader.tag != null && fromHeader.tag != null) {
@@ -106,55 +100,59 @@ namespace SIP
 				return;
 			}
 
-			if (contentTypeHeader.content.ToLower().CompareTo("application/sdp") != 0) {
-				res = BuildResponse("415", "Unsupported Media Type", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				trans.LocalResponse(res);
-				return;
-			}
+			// An INVITE without a body type carries no offer: the SDP checks are skipped, and
+			// AcceptCall makes the offer in the 200.
+			if (contentTypeHeader != null) {
+				if (contentTypeHeader.content.ToLower().CompareTo("application/sdp") != 0) {
+					res = BuildResponse("415", "Unsupported Media Type", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					trans.LocalResponse(res);
+					return;
+				}
 
-			// The body is read as ASCII, and only the first media line is looked at; any later m=
-			// lines are ignored.
-			sdp = SDP.Parse(Encoding.ASCII.GetString(req.body));
-			media = (SDPItemMedia)sdp.FindItem('m', 1);
-			if (media == null) {
-				res = BuildResponse("606", "Not Acceptable Here", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				res.AddHeaderLast(Header.Parse("Warning: Missing media item ('m') in SDP"));
-				trans.LocalResponse(res);
-				return;
-			}
-			if (media.transport.ToLower().CompareTo("rtp/avp") != 0) {
-				res = BuildResponse("488", "Not Acceptable Here", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				res.AddHeaderLast(Header.Parse("Warning: Only supported SDP media type is RTP/AVP"));
-				trans.LocalResponse(res);
-				return;
-			}
+				// The body is read as ASCII, and only the first media line is looked at; any later m=
+				// lines are ignored.
+				sdp = SDP.Parse(Encoding.ASCII.GetString(req.body));
+				media = (SDPItemMedia)sdp.FindItem('m', 1);
+				if (media == null) {
+					res = BuildResponse("488", "Not Acceptable Here", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					res.AddHeaderLast(Header.Parse("Warning: Missing media item ('m') in SDP"));
+					trans.LocalResponse(res);
+					return;
+				}
+				if (media.transport.ToLower().CompareTo("rtp/avp") != 0) {
+					res = BuildResponse("488", "Not Acceptable Here", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					res.AddHeaderLast(Header.Parse("Warning: Only supported SDP media type is RTP/AVP"));
+					trans.LocalResponse(res);
+					return;
+				}
 
-			// Codecs are accepted if any payload format in the m= line matches a configured audio
-			// AVP: by its rtpmap, or by number for a static type without one. The first match is
-			// enough.
-			Tokenizer fmtTokenizer = new Tokenizer(media.fmts);
-			supported = false;
-			while (fmtTokenizer.HasMore()) {
-				fmt = fmtTokenizer.next(' ');
-				rtpmap = sdp.FindMediaRTPMapAttr(media, fmt);
-				int type = -1;
-				if (rtpmap != null || int.TryParse(fmt, out type)) {
-					avp = rtpmap != null ? ua.config.FindAVP(rtpmap.encoding) : ua.config.FindAVP(type);
-					if (avp != null && avp.audio == true) {
-						supported = true;
-						break;
+				// Codecs are accepted if any payload format in the m= line matches a configured audio
+				// AVP: by its rtpmap, or by number for a static type without one. The first match is
+				// enough.
+				Tokenizer fmtTokenizer = new Tokenizer(media.fmts);
+				supported = false;
+				while (fmtTokenizer.HasMore()) {
+					fmt = fmtTokenizer.next(' ');
+					rtpmap = sdp.FindMediaRTPMapAttr(media, fmt);
+					int type = -1;
+					if (rtpmap != null || int.TryParse(fmt, out type)) {
+						avp = rtpmap != null ? ua.config.FindAVP(rtpmap.encoding) : ua.config.FindAVP(type);
+						if (avp != null && avp.audio == true) {
+							supported = true;
+							break;
+						}
 					}
 				}
-			}
-			if (supported == false) {
-				res = BuildResponse("488", "Not Acceptable Here", req);
-				res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
-				res.AddHeaderLast(Header.Parse("Warning: No common codecs for session"));
-				trans.LocalResponse(res);
-				return;
+				if (supported == false) {
+					res = BuildResponse("488", "Not Acceptable Here", req);
+					res.AddHeaderLast(Header.Parse("Accept: application/sdp"));
+					res.AddHeaderLast(Header.Parse("Warning: No common codecs for session"));
+					trans.LocalResponse(res);
+					return;
+				}
 			}
 			// 100 Trying is sent only after every rejection check, so a refused INVITE never gets
 			// a provisional response first.
@@ -169,6 +167,9 @@ namespace SIP
 
 			call.inbound = true;
 			call.localTag = ua.CreateTag();
+			// The local tag goes on the INVITE's To, which BuildResponse copies, so the 180, 486,
+			// 487 and 603 carry it too.
+			toHeader.tag = call.localTag;
 			// The local tag has to be set before AddCall, because calls are looked up later by
 			// Call-ID plus both tags.
 			ua.AddCall(call);
@@ -181,10 +182,8 @@ namespace SIP
 				call.contact = contactHeader.contacts[0].contact.uri;
 			}
 			int hdrIdx = 1;
-			// Record-Route is read from the 100 response built above. That response only holds
-			// headers copied from the request, so it has no Record-Route and no routes are added
-			// here.
-			while ((recRouteHdr = (RecordRouteHeader)res.FindHeader(Header.HeaderType.RecordRoute, hdrIdx)) != null) {
+			// The route set is every Record-Route of the INVITE, in order.
+			while ((recRouteHdr = (RecordRouteHeader)req.FindHeader(Header.HeaderType.RecordRoute, hdrIdx)) != null) {
 				foreach (Address route in recRouteHdr.routes) {
 				  call.AddRoute(route);
 				}
@@ -267,6 +266,10 @@ namespace SIP
 			if (trans2 != null) {
 				ua.transactions.Remove(trans2);
 			}
+			// The answer to an offer made in the 200 comes in the ACK.
+			if (call.remoteSDP == null && req.sdp != null) {
+				ua.UpdateRTP(call, req.sdp);
+			}
 			if (call.accepted == true) {
 				ua.Connected(call);
 			}
@@ -343,8 +346,8 @@ namespace SIP
 
 					ua.Canceled(call);
 				} else {
-					// This 481 is built but never sent, so the CANCEL gets no answer.
 					res = BuildResponse("481", "Call/Transaction Does Not Exist", req);
+					trans.LocalResponse(res);
 				}
 			} else {
 				res = BuildResponse("405", "Method Not Allowed", req);
@@ -385,10 +388,10 @@ namespace SIP
 			}
 			// The call is started before BuildSDP, so the SDP can use the call's RTP state.
 			call.Start();
-			// With no offer in the INVITE, this builds a fresh SDP offer, but no Content-Type
-			// header is added on this path.
+			// With no offer in the INVITE, this builds a fresh SDP offer.
 			if (call.invite.body == null || call.invite.body.Length == 0) {
 				res.body = ua.BuildSDP(call);
+				res.AddHeaderLast(Header.Parse("Content-Type: application/sdp"));
 			} else {
 				res.body = ua.BuildSDP(SDP.Parse(Encoding.ASCII.GetString(call.invite.body)), call);
 				res.AddHeaderLast(Header.Parse("Content-Type: application/sdp"));
@@ -409,7 +412,10 @@ namespace SIP
 				call.rtpChannel.AddCodec(rtpCodec);
 			}
 
-			ua.UpdateRTP(call, call.remoteSDP);
+			// With no offer in the INVITE, the remote media comes with the answer in the ACK.
+			if (call.remoteSDP != null) {
+				ua.UpdateRTP(call, call.remoteSDP);
+			}
 			call.accepted = true;
 			trans.LocalResponse(res);
 			return true;
@@ -694,9 +700,12 @@ namespace SIP
 					break;
 				  case "REGISTER":
 					state = State.Trying;
+					ua.uas.HandleUnsupported(req, this, "405", "Method Not Allowed");
 					break;
 				  case "OPTIONS":
 					state = State.Trying;
+					// Answered 200 with the Allow list that HandleUnsupported adds.
+					ua.uas.HandleUnsupported(req, this, "200", "OK");
 					break;
 				  case "CANCEL":
 					state = State.Trying;
@@ -771,8 +780,8 @@ namespace SIP
 		/// <summary>
 		/// Sends a response and moves the state. On INVITE, a 1xx keeps Proceeding and a final
 		/// moves to Completed. On other methods, a 1xx goes to Proceeding and a final goes to
-		/// Completed and ends after 64*T1. A response in Trying for an INVITE transaction is
-		/// dropped.
+		/// Completed. Either way a final ends the transaction after 64*T1. A response in Trying
+		/// for an INVITE transaction is dropped.
 		/// </summary>
 		public bool LocalResponse(ResponseMessage res)
 		{
@@ -798,6 +807,7 @@ namespace SIP
 				} else {
 					state = State.Completed;
 					lastRes = res;
+					ScheduleTerminate(Timer.T1 * 64);
 				}
 				if (SendMessage(res) == false) {
 					return false;

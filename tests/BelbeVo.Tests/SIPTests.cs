@@ -215,6 +215,19 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void CallToAnUnreachableNetworkShowsTheErrorAndTheNextCallWorks()
+		{
+			StartWindow();
+			// Only loopback is up here, so the INVITE to 10.1.2.3 cannot be sent.
+			Dial("service@10.1.2.3");
+			Assert.StartsWith("Error calling sip:service@10.1.2.3", ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
+			StartSipp("-sf sipp/uas_busy.xml");
+			Dial("service@127.0.0.1:5070");
+			WaitState("SIP Busy Here");
+			SippSucceeds();
+		}
+
+		[Fact]
 		public void RedWhileRingingPastTheInviteTimerSendsCancel()
 		{
 			int t1 = SIP.Timer.T1;
@@ -254,6 +267,18 @@ namespace BelbeVo.Tests
 			Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
 			WaitState("SIP Connected");
 			WaitState("SIP Disconnected");
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void IncomingCallThroughAProxyIsHungUpAlongItsRecordRoute()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_route.xml 127.0.0.1:5060");
+			WaitState("sipp<sip:sipp@127.0.0.1:5070>");
+			Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
+			WaitState("SIP Connected");
+			Red();
 			SippSucceeds();
 		}
 
@@ -307,6 +332,22 @@ namespace BelbeVo.Tests
 			t.Start();
 			Assert.True(t.Join(5000), "the offer was still being read after 5 s");
 			Assert.Equal("6000", ((SIP.SDPItemMedia)m.sdp.FindItem('m', 1)).port);
+		}
+
+		[Fact]
+		public void OptionsFromAPeerGets200AndRegisterGets405()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_options.xml 127.0.0.1:5060");
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void CancelCrossingTheRefusalOfAnIncomingCallGets481()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_cancel_late.xml 127.0.0.1:5060");
+			SippSucceeds();
 		}
 
 		[Theory]
