@@ -36,7 +36,8 @@ namespace SIP
 
     /// <summary>
     /// Builds an inbound call from a received INVITE. It requires To, From, Call-ID and CSeq
-    /// headers and an SDP body with an IN IP4 'c' line and an 'm' line; otherwise it throws.
+    /// headers; an SDP body, when there is one, needs an IN IP4 'c' line and an 'm' line, else it
+    /// throws. Without an offer the RTP channel starts with a placeholder endpoint.
     /// </summary>
     public Call(RequestMessage invite)
     {
@@ -78,7 +79,10 @@ namespace SIP
 
       if (invite.sdp == null)
       {
-        throw new Exception("Missing SDP in invite");
+        // No offer: the remote media comes with the answer in the ACK.
+        this.rtpChannel = new RTPChannel(0, "0.0.0.0", 0);
+        this.invite = invite;
+        return;
       }
       this.remoteSDP = invite.sdp;
       SDPItemConnectionData conn = (SDPItemConnectionData)invite.sdp.FindItem('c', 1);

@@ -215,12 +215,12 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
-		public void CallToAnUnreachableNetworkShowsTheErrorAndTheNextCallWorks()
+		public void CallThatCannotBeSentShowsTheErrorAndTheNextCallWorks()
 		{
 			StartWindow();
-			// Only loopback is up here, so the INVITE to 10.1.2.3 cannot be sent.
-			Dial("service@10.1.2.3");
-			Assert.StartsWith("Error calling sip:service@10.1.2.3", ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
+			// The socket refuses to send to port 0.
+			Dial("service@127.0.0.1:0");
+			Assert.StartsWith("Error calling sip:service@127.0.0.1:0", ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
 			StartSipp("-sf sipp/uas_busy.xml");
 			Dial("service@127.0.0.1:5070");
 			WaitState("SIP Busy Here");
@@ -266,6 +266,19 @@ namespace BelbeVo.Tests
 			Assert.True(Played("ring.wav") > 0);
 			Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
 			WaitState("SIP Connected");
+			WaitState("SIP Disconnected");
+			SippSucceeds();
+		}
+
+		[Fact]
+		public void IncomingCallWithoutOfferIsAnsweredWithOurOfferAndTakesTheAnswerFromTheAck()
+		{
+			StartWindow();
+			StartSipp("-sf sipp/uac_late_offer.xml 127.0.0.1:5060");
+			WaitState("sipp<sip:sipp@127.0.0.1:5070>");
+			Reflect.Call(form, "callButton_Click", null, EventArgs.Empty);
+			WaitState("SIP Connected");
+			Assert.Equal(6000, sp.Call.rtpChannel.remotePort);
 			WaitState("SIP Disconnected");
 			SippSucceeds();
 		}
