@@ -135,6 +135,9 @@ namespace BelbeVo.Tests
 			Environment.SetEnvironmentVariable("BELBEVO_CAPTURE_WAV", null);
 			Start("uLAW", "audio_answer.xml");
 			Call();
+			// The key is pressed once the call's audio flows.
+			for (int i = 0; i < 100 && packets.Count == 0; i++)
+				Thread.Sleep(20);
 			Reflect.Call(form, "numberButton_Click", Reflect.Get(form, "fiveButton"), EventArgs.Empty);
 			Assert.Equal(new List<int> {0, 101}, Types());
 			byte[] last = null;
