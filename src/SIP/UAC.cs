@@ -109,15 +109,17 @@ namespace SIP
 			if (addr.Length <= slash + 1)
 				 return null;
 			
+			// The request-URI is the registrar's domain; the To keeps the address registered.
+			string reqUri = addr;
 			if (slash >= 0)
-				addr.Substring(slash+1);
+				reqUri = "sip:" + addr.Substring(slash+1);
 			
 			int port = ua.FindTransport(null, null, "udp").LocalPort;
 			
 			if (port != 5060)
 				tport = ":" + port;
 			
-			RequestMessage reg = new RequestMessage("REGISTER", addr);
+			RequestMessage reg = new RequestMessage("REGISTER", reqUri);
 			reg.AddHeaderLast(Header.Parse("Via: SIP/2.0/UDP "
 											+ ua.AdvertiseAddress()
 											+ tport

@@ -238,10 +238,11 @@ namespace BelbeVo.Tests
 			Assert.Equal("sip:sipp@127.0.0.1:5070", list.Items[0].SubItems[1].Text);
 		}
 
+		// The registrar checks that the REGISTER goes to its domain.
 		[Theory]
-		[InlineData("secret")]
-		[InlineData("wrong")]
-		public void RegistrationAnswersTheDigestChallengeWithTheAccountPassword(string password)
+		[InlineData("secret", "reg_auth.xml")]
+		[InlineData("wrong", "reg_auth.xml")]
+		public void RegistrationAnswersTheDigestChallengeWithTheAccountPassword(string password, string scenario)
 		{
 			RegistrySetting settings = RegistrySetting.GetInstance();
 			string address = settings.SipAddress, pw = settings.Password;
@@ -249,7 +250,7 @@ namespace BelbeVo.Tests
 			settings.Password = password;
 			try {
 				StartPhone();
-				StartSipp("-sf sipp/reg_auth.xml");
+				StartSipp("-sf sipp/" + scenario);
 				// What the window's addSIPAuthentication does at its start.
 				sp.SipUA.Lock();
 				sp.SipUA.Register("sip:" + settings.SipAddress);
