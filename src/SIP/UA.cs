@@ -311,8 +311,9 @@ public string BuildContact( string uri)
 
 
 /// <summary>
-/// Only algorithm "md5" (any case) with qop "auth" (or absent) produces a header. Every other
-/// combination returns null, so callers must treat null as "cannot answer this challenge".
+/// Only algorithm "md5" (any case) with qop "auth" (or absent, or a list that offers it) produces
+/// a header. Every other combination returns null, so callers must treat null as "cannot answer
+/// this challenge".
 /// </summary>
 public ProxyAuthorizationHeader BuildProxyAuthorizationHeader(
 		Authorization auth, string alg, string qop,
@@ -337,7 +338,9 @@ public ProxyAuthorizationHeader BuildProxyAuthorizationHeader(
 
 	if ( qop != null)
 		q = qop.ToLower();
-	if ( q.Equals("auth")) {
+	// The challenge may offer a list, such as "auth,auth-int"; "auth" is answered.
+	if ( Array.IndexOf( q.Replace( " ", "").Split( ','), "auth") >= 0) {
+		q = "auth";
 		A2 = method + ":" + requestUri;
 	} else if ( q.Equals("auth-int")) {
 		Logger.Debug( "No support for auth-int");
@@ -346,16 +349,21 @@ public ProxyAuthorizationHeader BuildProxyAuthorizationHeader(
 		return null;
 	}
 
-	// response = md5( md5(A1):nonce:md5(A2))
+	// response = md5( md5(A1):nonce:md5(A2)), or with a qop
+	// md5( md5(A1):nonce:nc:cnonce:qop:md5(A2)) (RFC 2617)
+	string nc = "00000001";
+	string cnonce = Util.ToHex( RandomBytes( 8));
 	if ( algorithm.Equals("md5")) {
 		// Digest response is MD5(hex(MD5(A1)) ":" nonce ":" hex(MD5(A2))), where A1 is
-		// user:realm:pass and A2 is method:uri. Algorithm and qop are lowercased first, so they
-		// compare case-insensitively.
+		// user:realm:pass and A2 is method:uri; a challenge with qop adds nc, cnonce and qop
+		// before hex(MD5(A2)). Algorithm and qop are lowercased first, so they compare
+		// case-insensitively.
 		string s = 
 			Util.ToHex( md5.ComputeHash( Encoding.ASCII.GetBytes( A1))) 
 			+ ":" 
 			+ nonce
 			+ ":" 
+			+ ( qop != null ? nc + ":" + cnonce + ":" + q + ":" : "")
 			+ Util.ToHex( md5.ComputeHash( Encoding.ASCII.GetBytes( A2)));
 
 		byte[] r = md5.ComputeHash( Encoding.ASCII.GetBytes( s));
@@ -367,7 +375,9 @@ public ProxyAuthorizationHeader BuildProxyAuthorizationHeader(
 	result += ", realm=\"" + auth.realm + "\"";
 	result += ", nonce=\"" + nonce +"\"";
 	result += ", uri=\"" + requestUri + "\"";
-	result += ", response=" + response;
+	result += ", response=\"" + response + "\"";
+	if ( qop != null)
+		result += ", cnonce=\"" + cnonce + "\", qop=" + q + ", nc=" + nc;
 
 	return (ProxyAuthorizationHeader) Header.Parse( result);
 }
@@ -487,7 +497,7 @@ public bool ProxyAuthenticate( UACTrans trans, ResponseMessage res)
 
 
 /// <summary>
-/// Same digest rules as the proxy variant. Here an "auth-int" qop throws instead of returning null.
+/// Same digest rules as the proxy variant.
 /// </summary>
 public AuthorizationHeader BuildAuthorizationHeader(
 		Authorization auth, string alg, string qop,
@@ -513,21 +523,28 @@ public AuthorizationHeader BuildAuthorizationHeader(
 
 	if ( qop != null)
 		q = qop.ToLower();
-	if ( q.Equals("auth")) {
+	// The challenge may offer a list, such as "auth,auth-int"; "auth" is answered.
+	if ( Array.IndexOf( q.Replace( " ", "").Split( ','), "auth") >= 0) {
+		q = "auth";
 		A2 = method + ":" + requestUri;
 	} else if ( q.Equals("auth-int")) {
-		throw new Exception( "No support for auth-int yet");
+		Logger.Debug( "No support for auth-int");
+		return null;
 	} else {
 		return null;
 	}
 
-	// response = md5( md5(A1):nonce:md5(A2))
+	// response = md5( md5(A1):nonce:md5(A2)), or with a qop
+	// md5( md5(A1):nonce:nc:cnonce:qop:md5(A2)) (RFC 2617)
+	string nc = "00000001";
+	string cnonce = Util.ToHex( RandomBytes( 8));
 	if ( algorithm.Equals("md5")) {
 		string s = 
 			Util.ToHex( md5.ComputeHash( Encoding.ASCII.GetBytes( A1))) 
 			+ ":" 
 			+ nonce
 			+ ":" 
+			+ ( qop != null ? nc + ":" + cnonce + ":" + q + ":" : "")
 			+ Util.ToHex( md5.ComputeHash( Encoding.ASCII.GetBytes( A2)));
 
 		byte[] r = md5.ComputeHash( Encoding.ASCII.GetBytes( s));
@@ -539,7 +556,9 @@ public AuthorizationHeader BuildAuthorizationHeader(
 	result += ", realm=\"" + auth.realm + "\"";
 	result += ", nonce=\"" + nonce +"\"";
 	result += ", uri=\"" + requestUri + "\"";
-	result += ", response=" + response;
+	result += ", response=\"" + response + "\"";
+	if ( qop != null)
+		result += ", cnonce=\"" + cnonce + "\", qop=" + q + ", nc=" + nc;
 
 	return (AuthorizationHeader) Header.Parse( result);
 }

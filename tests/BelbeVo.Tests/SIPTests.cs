@@ -238,11 +238,14 @@ namespace BelbeVo.Tests
 			Assert.Equal("sip:sipp@127.0.0.1:5070", list.Items[0].SubItems[1].Text);
 		}
 
-		// The registrar checks that the REGISTER goes to its domain.
+		// The registrar checks that the REGISTER goes to its domain; reg_auth_qop.xml challenges
+		// with qop="auth", reg_auth_int.xml with qop="auth-int" only, which is not answered.
 		[Theory]
-		[InlineData("secret", "reg_auth.xml")]
-		[InlineData("wrong", "reg_auth.xml")]
-		public void RegistrationAnswersTheDigestChallengeWithTheAccountPassword(string password, string scenario)
+		[InlineData("secret", "reg_auth.xml", true)]
+		[InlineData("wrong", "reg_auth.xml", false)]
+		[InlineData("secret", "reg_auth_qop.xml", true)]
+		[InlineData("secret", "reg_auth_int.xml", false)]
+		public void RegistrationAnswersTheDigestChallengeWithTheAccountPassword(string password, string scenario, bool registers)
 		{
 			RegistrySetting settings = RegistrySetting.GetInstance();
 			string address = settings.SipAddress, pw = settings.Password;
@@ -256,7 +259,7 @@ namespace BelbeVo.Tests
 				sp.SipUA.Register("sip:" + settings.SipAddress);
 				sp.SipUA.Unlock();
 				SippSucceeds();
-				if (password == "secret")
+				if (registers)
 					Assert.True(Until(() => sp.SipUA.FindRegistration("sip:user@127.0.0.1:5070").state == 1));
 				else
 					WaitState("Register failed.");
