@@ -783,6 +783,8 @@ public byte[] BuildSDP( SDP remoteSDP, Call call)
 					}
 				} catch ( FormatException) {
 					Logger.Log( LogLevel.NOTICE, "Invalid RTP/AVP codec: " + fmt);
+				} catch ( OverflowException) {
+					Logger.Log( LogLevel.NOTICE, "Invalid RTP/AVP codec: " + fmt);
 				}
 				config.Unlock();
 			}
@@ -867,6 +869,9 @@ public bool UpdateRTP( Call call, SDP sdp)
 	} catch ( FormatException) {
 		Logger.Log( LogLevel.NOTICE, "Invalid remote media port: " + media.port);
 		return false;
+	} catch ( OverflowException) {
+		Logger.Log( LogLevel.NOTICE, "Invalid remote media port: " + media.port);
+		return false;
 	}
 
 
@@ -889,6 +894,8 @@ public bool UpdateRTP( Call call, SDP sdp)
 				try {
 					call.rtpChannel.MapOutboundCodec( avp, int.Parse( fmt));
 				} catch ( FormatException) {
+					Logger.Log( LogLevel.NOTICE, "Invalid rtpmap for codec format " + rtpm.encoding);
+				} catch ( OverflowException) {
 					Logger.Log( LogLevel.NOTICE, "Invalid rtpmap for codec format " + rtpm.encoding);
 				}
 			}
