@@ -140,6 +140,29 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void PcModeCallAnswersTheProxyDigestChallengeWithQop()
+		{
+			RegistrySetting settings = RegistrySetting.GetInstance();
+			string address = settings.SipAddress, pw = settings.Password;
+			settings.SipAddress = "user@127.0.0.1:5070";
+			settings.Password = "secret";
+			// No REGISTER at the window's start: sipp here is the callee.
+			settings.UseSipAuth = false;
+			try {
+				StartWindow();
+				StartSipp("-sf sipp/uas_proxy_auth.xml");
+				Dial("service@127.0.0.1:5070");
+				WaitState("SIP Connected");
+				Red();
+				SippSucceeds();
+			} finally {
+				settings.SipAddress = address;
+				settings.Password = pw;
+				settings.UseSipAuth = true;
+			}
+		}
+
+		[Fact]
 		public void BusyToneAfter486StopsOnRedAndNoRingbackIsLeft()
 		{
 			StartWindow();
