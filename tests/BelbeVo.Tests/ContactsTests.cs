@@ -236,7 +236,9 @@ namespace BelbeVo.Tests
 					loaded.Add(((UAConfigCodec)e.Current).codec.name);
 				Assert.Equal(new string[] {"telephone-event", "gsm", "iLBC", "pcmu"}, loaded);
 				IPEndPoint from = null;
-				Assert.StartsWith("REGISTER sip:ann@127.0.0.1:5070 ", Encoding.ASCII.GetString(registrar.Receive(ref from)));
+				string register = Encoding.ASCII.GetString(registrar.Receive(ref from));
+				Assert.StartsWith("REGISTER sip:127.0.0.1:5070 ", register);
+				Assert.Contains("\r\nTo: <sip:ann@127.0.0.1:5070>", register);
 			}
 			finally
 			{
