@@ -146,6 +146,29 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void PcModeCallAnswersTheProxyDigestChallengeWithQop()
+		{
+			RegistrySetting settings = RegistrySetting.GetInstance();
+			string address = settings.SipAddress, pw = settings.Password;
+			settings.SipAddress = "user@127.0.0.1:5070";
+			settings.Password = "secret";
+			// No REGISTER at the window's start: sipp here is the callee.
+			settings.UseSipAuth = false;
+			try {
+				StartWindow();
+				StartSipp("-sf sipp/uas_proxy_auth.xml");
+				Dial("service@127.0.0.1:5070");
+				WaitState("SIP Connected");
+				Red();
+				SippSucceeds();
+			} finally {
+				settings.SipAddress = address;
+				settings.Password = pw;
+				settings.UseSipAuth = true;
+			}
+		}
+
+		[Fact]
 		public void BusyToneAfter486StopsOnRedAndNoRingbackIsLeft()
 		{
 			StartWindow();
@@ -363,10 +386,14 @@ namespace BelbeVo.Tests
 			SippSucceeds();
 		}
 
+		// The registrar checks that the REGISTER goes to its domain; reg_auth_qop.xml challenges
+		// with qop="auth", reg_auth_int.xml with qop="auth-int" only, which is not answered.
 		[Theory]
-		[InlineData("secret")]
-		[InlineData("wrong")]
-		public void RegistrationAnswersTheDigestChallengeWithTheAccountPassword(string password)
+		[InlineData("secret", "reg_auth.xml", true)]
+		[InlineData("wrong", "reg_auth.xml", false)]
+		[InlineData("secret", "reg_auth_qop.xml", true)]
+		[InlineData("secret", "reg_auth_int.xml", false)]
+		public void RegistrationAnswersTheDigestChallengeWithTheAccountPassword(string password, string scenario, bool registers)
 		{
 			RegistrySetting settings = RegistrySetting.GetInstance();
 			string address = settings.SipAddress, pw = settings.Password;
@@ -374,13 +401,13 @@ namespace BelbeVo.Tests
 			settings.Password = password;
 			try {
 				StartPhone();
-				StartSipp("-sf sipp/reg_auth.xml");
+				StartSipp("-sf sipp/" + scenario);
 				// What the window's addSIPAuthentication does at its start.
 				sp.SipUA.Lock();
 				sp.SipUA.Register("sip:" + settings.SipAddress);
 				sp.SipUA.Unlock();
 				SippSucceeds();
-				if (password == "secret")
+				if (registers)
 					Assert.True(Until(() => sp.SipUA.FindRegistration("sip:user@127.0.0.1:5070").state == 1));
 				else
 					WaitState("Register failed.");
