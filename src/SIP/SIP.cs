@@ -521,11 +521,11 @@ namespace SIP {
 			if (algorithm != null)
 				s += ", algorithm=\"" + algorithm + "\"";
 			if (cnonce != null)
-				s += ", cnonce=" + cnonce;
+				s += ", cnonce=\"" + cnonce + "\"";
 			if (opaque != null)
 				s += ", opaque=\"" + opaque + "\"";
 			if (qop != null)
-				s += ", qop=\"" + qop + "\"";
+				s += ", qop=" + qop;
 			if (nonceCount != null)
 				s+= ", nc=" +  nonceCount;
 			return s;
@@ -802,11 +802,11 @@ namespace SIP {
 			if (algorithm != null)
 				s += ", algorithm=\"" + algorithm + "\"";
 			if (cnonce != null)
-				s += ", cnonce=" + cnonce;
+				s += ", cnonce=\"" + cnonce + "\"";
 			if (opaque != null)
 				s += ", opaque=\"" + opaque + "\"";
 			if (qop != null)
-				s += ", qop=\"" + qop + "\"";
+				s += ", qop=" + qop;
 			if (nonceCount != null)
 				s+= ", nc=" +  nonceCount;
 			return s;

@@ -486,7 +486,14 @@ public bool ProxyAuthenticate( UACTrans trans, ResponseMessage res)
 		// The resent request must carry a new CSeq, because the server has already seen the old
 		// number in the challenged request.
 		cseq.seq = call.IncLocalSeq();
+	} else {
+		// A request outside a call, such as REGISTER, takes the next number too.
+		((CSeqHeader) trans.initReq.FindHeader( Header.HeaderType.CSeq, 1)).seq++;
 	}
+	// The resent request is a new transaction with a branch of its own, so a repeated challenge
+	// to the old request no longer matches it.
+	Param branch = ((ViaHeader) trans.initReq.FindHeader( Header.HeaderType.Via, 1)).entries[0].FindParameter( "branch");
+	branch.val = "z9hG4bK" + Util.GenerateGUID( branch.val);
 
 	// The transaction is reset and the same request object is resent with the new header appended.
 	trans.Reset();
@@ -659,7 +666,11 @@ public bool WWWAuthenticate( UACTrans trans, ResponseMessage res)
 		CSeqHeader cseq= (CSeqHeader) trans.initReq.FindHeader( Header.HeaderType.CSeq, 1);
 		// Same CSeq rule as for 407: the retried request needs a fresh sequence number.
 		cseq.seq = call.IncLocalSeq();
+	} else {
+		((CSeqHeader) trans.initReq.FindHeader( Header.HeaderType.CSeq, 1)).seq++;
 	}
+	Param branch = ((ViaHeader) trans.initReq.FindHeader( Header.HeaderType.Via, 1)).entries[0].FindParameter( "branch");
+	branch.val = "z9hG4bK" + Util.GenerateGUID( branch.val);
 
 	trans.Reset();
 	trans.initReq.AddHeaderLast( ah);
