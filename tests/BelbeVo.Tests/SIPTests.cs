@@ -204,12 +204,15 @@ namespace BelbeVo.Tests
 			Assert.Equal(rings, Played("outBeep.wav"));
 		}
 
-		[Fact]
-		public void CallToAHostThatDoesNotResolveShowsTheErrorAndTheNextCallWorks()
+		// A host that does not resolve, and a port that the socket refuses to send to.
+		[Theory]
+		[InlineData("service@nosuchhost.invalid")]
+		[InlineData("service@127.0.0.1:0")]
+		public void CallThatCannotBeSentShowsTheErrorAndTheNextCallWorks(string address)
 		{
 			StartWindow();
-			Dial("service@nosuchhost.invalid");
-			Assert.StartsWith("Error calling sip:service@nosuchhost.invalid", ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
+			Dial(address);
+			Assert.StartsWith("Error calling sip:" + address, ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
 			StartSipp("-sf sipp/uas_busy.xml");
 			Dial("service@127.0.0.1:5070");
 			WaitState("SIP Busy Here");
@@ -235,19 +238,6 @@ namespace BelbeVo.Tests
 			} finally {
 				SIP.Timer.T1 = t1;
 			}
-		}
-
-		[Fact]
-		public void CallThatCannotBeSentShowsTheErrorAndTheNextCallWorks()
-		{
-			StartWindow();
-			// The socket refuses to send to port 0.
-			Dial("service@127.0.0.1:0");
-			Assert.StartsWith("Error calling sip:service@127.0.0.1:0", ((Display)Reflect.Get(form, "display")).Output.Replace("\n", ""));
-			StartSipp("-sf sipp/uas_busy.xml");
-			Dial("service@127.0.0.1:5070");
-			WaitState("SIP Busy Here");
-			SippSucceeds();
 		}
 
 		[Fact]
