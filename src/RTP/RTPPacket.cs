@@ -69,33 +69,33 @@ namespace RTP
       public byte[] Assemble()
       {
          int      i;
-         byte[]   payload = new byte[12 +
+         byte[]   data = new byte[12 +
              (this.cc * 4) + this.payload.Length];
 
-         payload[0] = (byte)((this.ver << 6) +
+         data[0] = (byte)((this.ver << 6) +
                (this.pad ? 0x20 : 0) + (this.ext ? 0x10 : 0) +
                this.cc);
-         payload[1] = (byte)((this.mark ? 0x80 : 0) + this.type);
-         payload[2] = (byte)((this.seq >> 8) & 0xFF);
-         payload[3] = (byte)(this.seq & 0xFF);
-         payload[4] = (byte)((this.timestamp >> 24) & 0xFF);
-         payload[5] = (byte)((this.timestamp >> 16) & 0xFF);
-         payload[6] = (byte)((this.timestamp >> 8) & 0xFF);
-         payload[7] = (byte)(this.timestamp & 0xFF);
-         payload[8] = (byte)((this.ssrc >> 24) & 0xFF);
-         payload[9] = (byte)((this.ssrc >> 16) & 0xFF);
-         payload[10] = (byte)((this.ssrc >> 8) & 0xFF);
-         payload[11] = (byte)(this.ssrc & 0xFF);
+         data[1] = (byte)((this.mark ? 0x80 : 0) + this.type);
+         data[2] = (byte)((this.seq >> 8) & 0xFF);
+         data[3] = (byte)(this.seq & 0xFF);
+         data[4] = (byte)((this.timestamp >> 24) & 0xFF);
+         data[5] = (byte)((this.timestamp >> 16) & 0xFF);
+         data[6] = (byte)((this.timestamp >> 8) & 0xFF);
+         data[7] = (byte)(this.timestamp & 0xFF);
+         data[8] = (byte)((this.ssrc >> 24) & 0xFF);
+         data[9] = (byte)((this.ssrc >> 16) & 0xFF);
+         data[10] = (byte)((this.ssrc >> 8) & 0xFF);
+         data[11] = (byte)(this.ssrc & 0xFF);
 
          for (i = 0; i < this.cc; i++) {
-            payload[12 + (i * 4)] = (byte)((this.csrc[i] >> 24) & 0xFF);
-            payload[13 + (i * 4)] = (byte)((this.csrc[i] >> 16) & 0xFF);
-            payload[14 + (i * 4)] = (byte)((this.csrc[i] >> 8) & 0xFF);
-            payload[15 + (i * 4)] = (byte)((this.csrc[i]) & 0xFF);
+            data[12 + (i * 4)] = (byte)((this.csrc[i] >> 24) & 0xFF);
+            data[13 + (i * 4)] = (byte)((this.csrc[i] >> 16) & 0xFF);
+            data[14 + (i * 4)] = (byte)((this.csrc[i] >> 8) & 0xFF);
+            data[15 + (i * 4)] = (byte)((this.csrc[i]) & 0xFF);
          }
-         this.payload.CopyTo(payload, 12 + (i * 4));
+         this.payload.CopyTo(data, 12 + (i * 4));
 
-         return payload;
+         return data;
       }
 
       public override string ToString()
