@@ -114,7 +114,7 @@ namespace RTP.Codecs
 				return (byte)(0x7F ^ mask);
 			else 
 			{
-				aval = (byte)((seg << 4) | ((val >> (seg + 3)) & 0xF));
+				aval = (byte)((seg << SEG_SHIFT) | ((val >> (seg + 3)) & QUANT_MASK));
 				return (byte)(mask ^ aval);
 			}
 		}
