@@ -102,7 +102,7 @@ namespace RTP.Codecs
 			else
 			{
 				val += BIAS;
-				mask = (short)0xFF;
+				mask = 0xFF;
 			}
 
 			/* Convert the scaled magnitude to segment number. */
