@@ -286,8 +286,8 @@ namespace RTP
           SIP.Logger.Debug("Socket closed");
 
           return;
-          } catch (SocketException inner) {
-        SIP.Logger.Debug(inner.Message);
+          } catch (SocketException e) {
+        SIP.Logger.Debug(e.Message);
         exception = true;
         // No return here as we could need to start another recv
           } 
