@@ -159,15 +159,13 @@ namespace BelbeVo.Settings
 			RegistrySetting settings = RegistrySetting.GetInstance();
 			// Uses the stored pin without any mode suffix. The proxy is the async state so the
 			// callback can call the matching End method on it.
-			IAsyncResult cresult = welvotec.Begindial(settings.Pin, settings.Password, number, callback, welvotec);
-			return cresult;
+			return welvotec.Begindial(settings.Pin, settings.Password, number, callback, welvotec);
 		}
 	
 		public IAsyncResult AsyncGetBalance(string pin, string password, string currency, AsyncCallback callback) {
 			try {
 				// Null means the request could not be started.
-				IAsyncResult balanceresult = welvotec.BegingetCredits(pin, password, callback, welvotec);
-				return balanceresult;
+				return welvotec.BegingetCredits(pin, password, callback, welvotec);
 			} catch (System.Net.WebException e) {
 			} catch (SoapException) {
 			}
@@ -185,8 +183,7 @@ namespace BelbeVo.Settings
 		}
 
 		public IAsyncResult AsyncGetExchangeRate(string pin, string password, string currency, AsyncCallback callback) {
-			IAsyncResult exchangerateresult = welvotec.BegingetExchangeRate(pin, password, currency, callback, welvotec);
-			return exchangerateresult;
+			return welvotec.BegingetExchangeRate(pin, password, currency, callback, welvotec);
 		}
 	}
 }
