@@ -1304,7 +1304,7 @@ namespace BelbeVo.Settings
 
 			// Subscribers receive the skin name as the sender instead of this form.
 			if (SkinChanged != null)
-				SkinChanged(this.cmbSkin.Text, (EventArgs)e);
+				SkinChanged(this.cmbSkin.Text, e);
 		}
 
         private void chkSound_CheckedChanged(object sender, System.EventArgs e)
@@ -1322,7 +1322,7 @@ namespace BelbeVo.Settings
             this.DisplayNameTextBox.Enabled = this.groupBox2.Enabled = this.groupBox3.Enabled = this.SIPRegCheckBox.Enabled = this.saveSIPButton.Enabled = !this.SIPEnabledCheckBox.Checked;
             settings.DisableSIP = this.SIPEnabledCheckBox.Checked;
             if (this.SIP_DisableEnable != null)
-                this.SIP_DisableEnable(sender, (EventArgs) e);
+                this.SIP_DisableEnable(sender, e);
             Console.WriteLine("XXX: done");
         }
 
@@ -1337,7 +1337,7 @@ namespace BelbeVo.Settings
             {
                 this.SIPRegTextBox.Text = this.SIPTextBox.Text;
                 settings.SipAddress = this.SIPRegTextBox.Text;
-                this.UpdateSIPAuthClick(sender, (EventArgs) e);
+                this.UpdateSIPAuthClick(sender, e);
             }
             else
                 this.SIPRegTextBox.Text = "";
@@ -1371,7 +1371,7 @@ namespace BelbeVo.Settings
                     codecList += "&";
             }
             settings.Codecs = codecList;
-            this.UpdateSIPClick(sender, (EventArgs) e);
+            this.UpdateSIPClick(sender, e);
         }
 
         /// <summary>
