@@ -650,18 +650,18 @@ namespace BelbeVo
 						WebServiceHandler ws = WebServiceHandler.GetInstance();
 						string returnMessage = string.Empty;
 			
-						string balance = string.Empty;
+						string callbackMode = string.Empty;
 						switch( mulitButton1.State ) {
-							case CallbackState.Phone: balance = "H"; break;
-							case CallbackState.PC: balance = "I"; break;
-							case CallbackState.GSM: balance = "M"; break;
+							case CallbackState.Phone: callbackMode = "H"; break;
+							case CallbackState.PC: callbackMode = "I"; break;
+							case CallbackState.GSM: callbackMode = "M"; break;
 						}
 						string number = display.Output;
 						// An empty number returns before the service is called, although the beep
 						// has already played.
 						if(number == string.Empty) return;
 
-						ws.InitializeCall(display.Output, balance, ref returnMessage);
+						ws.InitializeCall(display.Output, callbackMode, ref returnMessage);
 						
 						display.ClearNumberArea();
 						// A non-empty service reply is shown as it stands; otherwise the display
@@ -753,17 +753,17 @@ namespace BelbeVo
 					return;
 				}
 				
-				int tmpSaldo = ws.EndgetCredits(ar);
+				int credits = ws.EndgetCredits(ar);
 				bool bRefill = false;
 				// Zero or negative credits still show a balance, and the refill message is written
 				// to the number area after it.
-				if( tmpSaldo < 1 ) {
+				if( credits < 1 ) {
 					bRefill = true;
 				}
 
 				// The credits are divided by 100 and then multiplied by the exchange rate. For
 				// example, 1250 credits at a rate of 0.9 gives 12.5 × 0.9 = 11.25.
-				decimal saldo = (decimal)((tmpSaldo / 100.0) * exchangeRate);
+				decimal saldo = (decimal)((credits / 100.0) * exchangeRate);
 
 				string s = string.Empty;
 				// Aborted balance update.
@@ -1048,11 +1048,11 @@ namespace BelbeVo
 		#region SIP callbacks from the contacts 'settings'
 		private void contacts_SIP_DisableEnable(object sender, EventArgs e) {
 			// The sender must be the settings CheckBox; checked means SIP is to be disabled.
-			bool b = ((CheckBox) sender).Checked;
-			D.Write("SIP SHOULD BE " + (b ? "DISABLED" : "ENABLED"));
+			bool disable = ((CheckBox) sender).Checked;
+			D.Write("SIP SHOULD BE " + (disable ? "DISABLED" : "ENABLED"));
 			
 			lock(sp) {
-				if( b ) {
+				if( disable ) {
 					// Any current call is ended before SIP is cleaned up. Both run on this thread,
 					// so taking the lock on sp again inside redPhoneButton_Click does not block.
 					redPhoneButton_Click(null, null);
