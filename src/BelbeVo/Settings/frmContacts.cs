@@ -110,7 +110,7 @@ namespace BelbeVo.Settings
 			this.pinTextbox.Text = settings.Pin;
 			this.passwordTextbox.Text = settings.Password;
 
-			// This must come after the password text is set at line 115. Setting Text raises
+			// This must come after the password text is set above. Setting Text raises
 			// TextChanged, which enables the Save button, so disabling it any earlier would be
 			// undone.
 			this.settingsSaveButton.Enabled=false;
@@ -132,7 +132,7 @@ namespace BelbeVo.Settings
                 this.SIPRegTextBox.Text = this.SIPTextBox.Text;
 
             // The codec string is read before the SIPRegCheckBox handler is attached. Setting
-            // Checked at line 127 therefore does not raise UpdateSIPAuthClick or overwrite
+            // Checked above therefore does not raise UpdateSIPAuthClick or overwrite
             // settings.SipAddress while the form is being built.
             this.fillCodecListBox(settings.Codecs);
             this.SIPRegCheckBox.CheckedChanged+=new EventHandler(this.SIPRegCheckBox_CheckedChanged);
