@@ -250,10 +250,10 @@ namespace BelbeVo.Tests
 			Assert.Equal(3, reloaded.CheckedItems.Count);
 			Assert.False(reloaded.GetItemChecked(2));
 
-			Control<CheckBox>("SIPEnabledCheckBox").Checked = true;
+			Control<CheckBox>("SIPDisabledCheckBox").Checked = true;
 			Assert.False(ua.running);
 			new UdpClient(new IPEndPoint(IPAddress.Any, 5060)).Close();
-			Control<CheckBox>("SIPEnabledCheckBox").Checked = false;
+			Control<CheckBox>("SIPDisabledCheckBox").Checked = false;
 			Assert.True(ua.running);
 		}
 	}

@@ -75,7 +75,7 @@ namespace BelbeVo.Settings
         private System.Windows.Forms.CheckedListBox CodecListBox;
         private System.Windows.Forms.Label label13;
         private System.Windows.Forms.Label label14;
-        private System.Windows.Forms.CheckBox SIPEnabledCheckBox;
+        private System.Windows.Forms.CheckBox SIPDisabledCheckBox;
         private System.Windows.Forms.CheckBox SIPRegCheckBox;
         private System.Windows.Forms.VScrollBar CodecVScrollBar;
         private System.Windows.Forms.TextBox SIPRegTextBox;
@@ -118,9 +118,9 @@ namespace BelbeVo.Settings
 
             // The checkbox means "Disable SIP", so every SIP control is enabled only while it is
             // unchecked.
-            this.SIPEnabledCheckBox.Checked = settings.DisableSIP;
-            this.groupBox2.Enabled = this.groupBox3.Enabled = this.SIPRegCheckBox.Enabled = this.saveSIPButton.Enabled = !this.SIPEnabledCheckBox.Checked;
-            this.DisplayNameTextBox.Enabled = !this.SIPEnabledCheckBox.Checked;
+            this.SIPDisabledCheckBox.Checked = settings.DisableSIP;
+            this.groupBox2.Enabled = this.groupBox3.Enabled = this.SIPRegCheckBox.Enabled = this.saveSIPButton.Enabled = !this.SIPDisabledCheckBox.Checked;
+            this.DisplayNameTextBox.Enabled = !this.SIPDisabledCheckBox.Checked;
             this.DisplayNameTextBox.Text = settings.SipName;
 			this.SIPTextBox.Text = settings.SipAddress;
 			this.SIPRegTextBox.Text = settings.SipAuth;
@@ -225,7 +225,7 @@ namespace BelbeVo.Settings
             this.label11 = new System.Windows.Forms.Label();
             this.SIPRegTextBox = new System.Windows.Forms.TextBox();
             this.label6 = new System.Windows.Forms.Label();
-            this.SIPEnabledCheckBox = new System.Windows.Forms.CheckBox();
+            this.SIPDisabledCheckBox = new System.Windows.Forms.CheckBox();
             this.groupBox2 = new System.Windows.Forms.GroupBox();
             this.label8 = new System.Windows.Forms.Label();
             this.DisplayNameLabel = new System.Windows.Forms.Label();
@@ -638,7 +638,7 @@ namespace BelbeVo.Settings
             this.SIPTab.Controls.Add(this.SIPRegCheckBox);
             this.SIPTab.Controls.Add(this.groupBox3);
             this.SIPTab.Controls.Add(this.label6);
-            this.SIPTab.Controls.Add(this.SIPEnabledCheckBox);
+            this.SIPTab.Controls.Add(this.SIPDisabledCheckBox);
             this.SIPTab.Controls.Add(this.groupBox2);
             this.SIPTab.Controls.Add(this.saveSIPButton);
             this.SIPTab.Location = new System.Drawing.Point(4, 22);
@@ -743,16 +743,16 @@ namespace BelbeVo.Settings
             this.label6.Text = "Disable SIP:";
             this.label6.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
-            // SIPEnabledCheckBox
+            // SIPDisabledCheckBox
             // 
-            this.SIPEnabledCheckBox.CheckAlign = System.Drawing.ContentAlignment.MiddleRight;
-            this.SIPEnabledCheckBox.Location = new System.Drawing.Point(404, 12);
-            this.SIPEnabledCheckBox.Name = "SIPEnabledCheckBox";
-            this.SIPEnabledCheckBox.RightToLeft = System.Windows.Forms.RightToLeft.Yes;
-            this.SIPEnabledCheckBox.Size = new System.Drawing.Size(20, 24);
-            this.SIPEnabledCheckBox.TabIndex = 4;
-            this.SIPEnabledCheckBox.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-            this.SIPEnabledCheckBox.CheckedChanged += new System.EventHandler(this.SIPEnabledCheckBox_CheckedChanged);
+            this.SIPDisabledCheckBox.CheckAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.SIPDisabledCheckBox.Location = new System.Drawing.Point(404, 12);
+            this.SIPDisabledCheckBox.Name = "SIPDisabledCheckBox";
+            this.SIPDisabledCheckBox.RightToLeft = System.Windows.Forms.RightToLeft.Yes;
+            this.SIPDisabledCheckBox.Size = new System.Drawing.Size(20, 24);
+            this.SIPDisabledCheckBox.TabIndex = 4;
+            this.SIPDisabledCheckBox.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.SIPDisabledCheckBox.CheckedChanged += new System.EventHandler(this.SIPDisabledCheckBox_CheckedChanged);
             // 
             // groupBox2
             // 
@@ -1315,12 +1315,12 @@ namespace BelbeVo.Settings
             return;
         }
 
-        private void SIPEnabledCheckBox_CheckedChanged(object sender, EventArgs e)
+        private void SIPDisabledCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             // Saves the flag right away and tells listeners, without waiting for the Update
             // button.
-            this.DisplayNameTextBox.Enabled = this.groupBox2.Enabled = this.groupBox3.Enabled = this.SIPRegCheckBox.Enabled = this.saveSIPButton.Enabled = !this.SIPEnabledCheckBox.Checked;
-            settings.DisableSIP = this.SIPEnabledCheckBox.Checked;
+            this.DisplayNameTextBox.Enabled = this.groupBox2.Enabled = this.groupBox3.Enabled = this.SIPRegCheckBox.Enabled = this.saveSIPButton.Enabled = !this.SIPDisabledCheckBox.Checked;
+            settings.DisableSIP = this.SIPDisabledCheckBox.Checked;
             if (this.SIP_DisableEnable != null)
                 this.SIP_DisableEnable(sender, e);
             Console.WriteLine("XXX: done");
