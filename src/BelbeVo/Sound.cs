@@ -69,8 +69,7 @@ namespace BelbeVo
 		public void Play (string wfname, int SoundFlags) {
 			BelbeVo.Settings.RegistrySetting settings = BelbeVo.Settings.RegistrySetting.GetInstance();
 			if (settings.KeyPressBeep) {
-				Byte[] nameByteArray = new Byte[256];
-				nameByteArray = System.Text.Encoding.ASCII.GetBytes(wfname + "\0");
+				Byte[] nameByteArray = System.Text.Encoding.ASCII.GetBytes(wfname + "\0");
 				Sound.PlaySound(nameByteArray, SoundFlags);
 			}
 		}
@@ -81,8 +80,7 @@ namespace BelbeVo
 		/// </summary>
 		public void Ring() {
 			while (true ) {
-				Byte[] nameByteArray = new Byte[256];
-				nameByteArray = System.Text.Encoding.ASCII.GetBytes(filename + "\0");
+				Byte[] nameByteArray = System.Text.Encoding.ASCII.GetBytes(filename + "\0");
 				Sound.PlaySound(nameByteArray, SND_FILENAME | SND_ASYNC);
 				D.Write("playing "+filename);				
 				Thread.Sleep(ts);
