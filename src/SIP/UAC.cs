@@ -169,10 +169,10 @@ namespace SIP
 				ret.AddHeaderLast(Header.Parse(call.GetRoute()));
 				
 			ret.AddHeaderLast(iVia);
-			ret.AddHeaderLast((CallIdHeader)call.invite.FindHeader(Header.HeaderType.CallId, 1));
+			ret.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.CallId, 1));
 			ret.AddHeaderLast(to);
 			ret.AddHeaderLast(Header.Parse("CSeq: " + icseq.seq + " CANCEL"));
-			ret.AddHeaderLast((FromHeader)call.invite.FindHeader(Header.HeaderType.From, 1));
+			ret.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.From, 1));
 			ret.AddHeaderLast(Header.Parse("Max-Forwards: 70"));
 			ret.AddHeaderLast(Header.Parse("Contact: <" + ua.BuildContact(from.uri) + ">"));
 			ret.AddHeaderLast(Header.Parse("Allow: INVITE, ACK, CANCEL, BYE, OPTIONS"));

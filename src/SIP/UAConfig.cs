@@ -139,7 +139,7 @@ namespace SIP {
 		/// <summary>Gets an list of config codecs</summary>
 		/// <returns>an iterator over the config codecs</returns>
 		public IEnumerator GetCodecs() {
-			return (IEnumerator)codecs.GetEnumerator();
+			return codecs.GetEnumerator();
 		}
 		
 		/// <summary>Finds an AVP by name in the config</summary>
