@@ -31,8 +31,7 @@ namespace SIP
 		// Lock local object
 		public bool Lock()
 		{
-			bool res = mutex.WaitOne();
-			return res;
+			return mutex.WaitOne();
 		}
 
 		// Unlock local object

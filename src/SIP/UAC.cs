@@ -355,8 +355,7 @@ namespace SIP
 				return -1;
 			}
 			
-			bool r = trans.LocalRequest(msg);
-			if (!r) {
+			if (!trans.LocalRequest(msg)) {
 				ua.transactions.Remove(trans);
 				return -1;
 			}
@@ -382,8 +381,7 @@ namespace SIP
 				return -1;
 			}
 			
-			bool r = trans.LocalRequest(msg);
-			if (!r) {
+			if (!trans.LocalRequest(msg)) {
 				ua.transactions.Remove(trans);
 				return -1;
 			}
