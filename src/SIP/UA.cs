@@ -457,7 +457,6 @@ public bool ProxyAuthenticate( UACTrans trans, ResponseMessage res)
 	nonce = header.nonce;
 	qop = header.qop;
 	realm = header.realm;
-	realm = header.realm;
 
 	config.Lock();
 	auth = config.FindAuthorization( realm);
@@ -639,7 +638,6 @@ public bool WWWAuthenticate( UACTrans trans, ResponseMessage res)
 	algorithm = header.algorithm;
 	nonce = header.nonce;
 	qop = header.qop;
-	realm = header.realm;
 	realm = header.realm;
 
 	config.Lock();
