@@ -943,7 +943,7 @@ namespace SIP {
 				return null;
 
 			int bodyStart = i + 4;
-			int msgLength = bytes.Length - bodyStart;
+			int bodyLength = bytes.Length - bodyStart;
 
 			i = s.IndexOf ("\r\n");
 			if (i < 0)
@@ -997,10 +997,10 @@ namespace SIP {
 			if (!msg.HasMandatoryHeaders())
 				return null;
 
-			if (msgLength > 0) {
-				msg.body = new byte[msgLength];
+			if (bodyLength > 0) {
+				msg.body = new byte[bodyLength];
 
-				for (i=0; i<msgLength; i++)
+				for (i=0; i<bodyLength; i++)
 					msg.body[i] = bytes[i + bodyStart];
 			}
 			ContentLengthHeader cl = (ContentLengthHeader) msg.FindHeader(Header.HeaderType.ContentLength, 1);
@@ -1018,7 +1018,7 @@ namespace SIP {
 				}
 			}
 				
-			if (msgLength > 0) {
+			if (bodyLength > 0) {
 				if (ct != null && ct.content.Equals ("application/sdp")) {
 					msg.sdp = SDP.Parse(new ASCIIEncoding().GetString(msg.body));
 				}
