@@ -89,7 +89,7 @@ namespace SIP
 		public RequestMessage BuildRegister(string addr, string callId, string tag, int seq, bool unregister) {
 			string tport = "";
 			string rport = "";
-			int slash;
+			int atPos;
 			ua.config.Lock();
 			Address from = ua.config.address;
 			// An expires of 0 in the Contact asks the registrar to drop the binding. Otherwise the
@@ -102,17 +102,17 @@ namespace SIP
 			}
 			ua.config.Unlock();
 			
-			// Returns null when nothing follows the '@'. For example, "user@" has slash 4 and
-			// length 5, so 5 <= 5 gives null. With no '@', slash is -1, so only an empty addr
+			// Returns null when nothing follows the '@'. For example, "user@" has atPos 4 and
+			// length 5, so 5 <= 5 gives null. With no '@', atPos is -1, so only an empty addr
 			// returns null. Callers treat null as a build failure.
-			slash = addr.IndexOf("@");
-			if (addr.Length <= slash + 1)
+			atPos = addr.IndexOf("@");
+			if (addr.Length <= atPos + 1)
 				 return null;
 			
 			// The request-URI is the registrar's domain; the To keeps the address registered.
 			string reqUri = addr;
-			if (slash >= 0)
-				reqUri = "sip:" + addr.Substring(slash+1);
+			if (atPos >= 0)
+				reqUri = "sip:" + addr.Substring(atPos+1);
 			
 			int port = ua.FindTransport(null, null, "udp").LocalPort;
 			
