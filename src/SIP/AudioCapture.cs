@@ -89,7 +89,7 @@ namespace SIP
     private void SoundBufferThread()
     {
       int diff;
-      int curPlay, curWrite;
+      int curCapture, curRead;
       byte[] data;
 
       while (capturing)
@@ -97,10 +97,10 @@ namespace SIP
         // Stop() sets the event so that this wait returns and the loop can see capturing is false.
         soundEvent.WaitOne(Timeout.Infinite, true);
 
-        buffer.GetCurrentPosition(out curPlay, out curWrite);
-        // Distance from the last read to the write cursor, with wraparound; for example, a cursor
-        // at 320 and a read position at 2880 give 640.
-        diff = curWrite - capturePos;
+        buffer.GetCurrentPosition(out curCapture, out curRead);
+        // Distance from where the last read stopped to the read cursor, with wraparound; for
+        // example, a read cursor at 320 and a last read at 2880 give 640.
+        diff = curRead - capturePos;
         if (diff < 0)
         {
           diff += 3200;
