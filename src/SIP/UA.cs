@@ -926,8 +926,8 @@ public void OutboundProceeding( int transId, ResponseMessage res)
 
 	// Update remote tag for possibly forked INVITE
 	if ( call.remoteTag == null) {
-		ToHeader ct = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
-		call.remoteTag = ct.tag;
+		ToHeader to = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
+		call.remoteTag = to.tag;
 	}
 
 	// Update contact for future requests such as BYE
@@ -963,8 +963,8 @@ public void OutboundConnected( int transId, ResponseMessage res)
 
 	// Update remote tag for possibly forked INVITE
 	if ( call.remoteTag == null) {
-		ToHeader ct = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
-		call.remoteTag = ct.tag;
+		ToHeader to = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
+		call.remoteTag = to.tag;
 	}
 
 	// Update contact for future requests such as BYE
