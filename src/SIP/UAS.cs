@@ -249,7 +249,7 @@ namespace SIP
 			FromHeader fromHeader;
 			ResponseMessage res;
 			ToHeader toHeader;
-			UASTrans trans2;
+			UASTrans inviteTrans;
 
 			fromHeader = (FromHeader)req.FindHeader(Header.HeaderType.From, 1);
 			toHeader = (ToHeader)req.FindHeader(Header.HeaderType.To, 1);
@@ -262,9 +262,9 @@ namespace SIP
 			}
 
 			ua.transactions.Remove(trans);			
-			trans2 = ua.transactions.FindUASTrans(call.transactionId);
-			if (trans2 != null) {
-				ua.transactions.Remove(trans2);
+			inviteTrans = ua.transactions.FindUASTrans(call.transactionId);
+			if (inviteTrans != null) {
+				ua.transactions.Remove(inviteTrans);
 			}
 			// The answer to an offer made in the 200 comes in the ACK.
 			if (call.remoteSDP == null && req.sdp != null) {
@@ -290,7 +290,7 @@ namespace SIP
 			Param param = null;
 			ResponseMessage res;
 			ToHeader toHeader;
-			UASTrans trans2;
+			UASTrans cancelledTrans;
 			ViaHeader viaHeader;
 
 			callIdHeader = (CallIdHeader)req.FindHeader(Header.HeaderType.CallId, 1);
@@ -318,25 +318,25 @@ namespace SIP
 
 			if (newBranch == true) {
 				// Only reached when newBranch is true, which needs param to be non-null.
-				trans2 = ua.transactions.FindUASTrans(param.val, "INVITE");
+				cancelledTrans = ua.transactions.FindUASTrans(param.val, "INVITE");
 			} else {
-				trans2 = ua.transactions.FindUASTrans(req);
+				cancelledTrans = ua.transactions.FindUASTrans(req);
 			}
-			if (trans2 == null) {
+			if (cancelledTrans == null) {
 				res = BuildResponse("481", "Transaction Does Not Exist", req);
 				trans.LocalResponse(res);
 				return;
 			}
 			// The INVITE gets 487 on its own transaction, then the CANCEL gets 200. Only after
 			// both responses does the UA see the call as cancelled.
-			if (trans2.initReq.method.Equals("INVITE")) {
-				call = ua.FindCallByTransaction(trans2.id);
+			if (cancelledTrans.initReq.method.Equals("INVITE")) {
+				call = ua.FindCallByTransaction(cancelledTrans.id);
 				if (call != null) {
-					res = BuildResponse("487", "Request Terminated", trans2.initReq);
+					res = BuildResponse("487", "Request Terminated", cancelledTrans.initReq);
 					if (call.HasRoute() == true) {
 						res.AddHeaderLast(Header.Parse(call.GetRoute()));
 					}
-					trans2.LocalResponse(res);
+					cancelledTrans.LocalResponse(res);
 
 					res = BuildResponse("200", "OK", req);
 					if (call.HasRoute() == true) {
@@ -429,18 +429,18 @@ namespace SIP
 		public bool RejectCall(Call call)
 		{
 			ResponseMessage res;
-			UASTrans trans2;
+			UASTrans inviteTrans;
 
-			trans2 = ua.transactions.FindUASTrans(call.transactionId);
-			if (trans2 == null) {
+			inviteTrans = ua.transactions.FindUASTrans(call.transactionId);
+			if (inviteTrans == null) {
 				Logger.Debug("Reject on unknown transaction");
 				return false;
 			}
-			res = BuildResponse("603", "Decline", trans2.initReq);
+			res = BuildResponse("603", "Decline", inviteTrans.initReq);
 			if (call.HasRoute() == true) {
 				res.AddHeaderLast(Header.Parse(call.GetRoute()));
 			}
-			trans2.LocalResponse(res);
+			inviteTrans.LocalResponse(res);
 			return true;
 
 		}
@@ -786,7 +786,7 @@ namespace SIP
 		public bool LocalResponse(ResponseMessage res)
 		{
 			CSeqHeader  cseqHeader;
-			ResponseMessage    res2;
+			ResponseMessage    savedRes;
 
 			Logger.Debug("Response " + res.status + " " + res.reason);
 			Logger.Debug("State: " + state);
@@ -835,11 +835,11 @@ namespace SIP
 				cseqHeader = (CSeqHeader)res.FindHeader(Header.HeaderType.CSeq, 1);
 				if (cseqHeader.method.Equals("CANCEL")) {
 					// Send OK, but don't update last response
-					res2 = lastRes;
+					savedRes = lastRes;
 					if (SendMessage(res) == false) {
 						return false;
 					}
-					lastRes = res2;
+					lastRes = savedRes;
 				}
 				break;
 
