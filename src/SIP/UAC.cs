@@ -266,8 +266,8 @@ namespace SIP
 			while(e.MoveNext()) {
 				UAConfigCodec c = (UAConfigCodec)e.Current;
 				RTP.AVP avp = c.codec;
-				RTP.RTPCodec o = new RTP.RTPCodec((int)avp.type, -1, RTP.AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
-				call.rtpChannel.AddCodec(o);
+				RTP.RTPCodec rtpCodec = new RTP.RTPCodec((int)avp.type, -1, RTP.AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
+				call.rtpChannel.AddCodec(rtpCodec);
 			}
 			ua.config.Unlock();
 			// The call is started and registered with the UA before the INVITE goes out, so a
