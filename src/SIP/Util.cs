@@ -127,28 +127,28 @@ namespace SIP
 		/// </summary>
 		public static string NextQuotedOrNot(string data, out string left)
 		{
-			int index1;
-			int index2;
+			int comma;
+			int pos;
 
-			for (index2 = 0; index2 < data.Length; index2++) {
-				index1 = data.IndexOf(",", index2);
-				index2 = data.IndexOf("\"", index2);
-				if (index1 >= 0 && (index1 < index2 || index2 < 0)) {
-					index2 = index1;
+			for (pos = 0; pos < data.Length; pos++) {
+				comma = data.IndexOf(",", pos);
+				pos = data.IndexOf("\"", pos);
+				if (comma >= 0 && (comma < pos || pos < 0)) {
+					pos = comma;
 				}
-				if (index2 < 0) {
+				if (pos < 0) {
 					/* No quoted data */
 					left = null;
 					return data;
 				}
-				if (data[index2] == ',') {
+				if (data[pos] == ',') {
 					/* Return left data + remaining */
-					left = data.Substring(index2 + 1);
-					return data.Substring(0, index2);
+					left = data.Substring(pos + 1);
+					return data.Substring(0, pos);
 				}
 				/* Skip to the closing quote; the loop goes on after it */
-				index2 = data.IndexOf("\"", index2 + 1);
-				if (index2 < 0) {
+				pos = data.IndexOf("\"", pos + 1);
+				if (pos < 0) {
 					break;
 				}
 			}
