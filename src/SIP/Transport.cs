@@ -44,7 +44,7 @@ namespace SIP
 			return false;
 		}
 		
-		public virtual bool Send(IPAddress ip, int port, Message res) {
+		public virtual bool Send(IPAddress ip, int port, Message msg) {
 			return false;
 		}
 	}
