@@ -168,8 +168,8 @@ namespace SIP.AudioStreams
 			
 				// pos * pi * f / 4000 is 2 * pi * f * pos / 8000, the phase at an 8000 Hz rate.
 				// For 1209 Hz at pos 1 it is about 0.95 rad.
-				pv1 = pos * 3.1415926535897931 * freq1 / 4000;
-				pv2 = pos * 3.1415926535897931 * freq2 / 4000;
+				pv1 = pos * Math.PI * freq1 / 4000;
+				pv2 = pos * Math.PI * freq2 / 4000;
 				fv = Math.Sin(pv1) + Math.Sin(pv2);
 				// Each tone peaks at 8191, so the sum stays within 16382. The clamp only guards
 				// the short range.
