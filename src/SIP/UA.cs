@@ -457,7 +457,6 @@ public bool ProxyAuthenticate( UACTrans trans, ResponseMessage res)
 	nonce = header.nonce;
 	qop = header.qop;
 	realm = header.realm;
-	realm = header.realm;
 
 	config.Lock();
 	auth = config.FindAuthorization( realm);
@@ -639,7 +638,6 @@ public bool WWWAuthenticate( UACTrans trans, ResponseMessage res)
 	algorithm = header.algorithm;
 	nonce = header.nonce;
 	qop = header.qop;
-	realm = header.realm;
 	realm = header.realm;
 
 	config.Lock();
@@ -928,8 +926,8 @@ public void OutboundProceeding( int transId, ResponseMessage res)
 
 	// Update remote tag for possibly forked INVITE
 	if ( call.remoteTag == null) {
-		ToHeader ct = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
-		call.remoteTag = ct.tag;
+		ToHeader to = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
+		call.remoteTag = to.tag;
 	}
 
 	// Update contact for future requests such as BYE
@@ -965,8 +963,8 @@ public void OutboundConnected( int transId, ResponseMessage res)
 
 	// Update remote tag for possibly forked INVITE
 	if ( call.remoteTag == null) {
-		ToHeader ct = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
-		call.remoteTag = ct.tag;
+		ToHeader to = (ToHeader) res.FindHeader( Header.HeaderType.To, 1);
+		call.remoteTag = to.tag;
 	}
 
 	// Update contact for future requests such as BYE

@@ -89,7 +89,7 @@ namespace SIP
 		public RequestMessage BuildRegister(string addr, string callId, string tag, int seq, bool unregister) {
 			string tport = "";
 			string rport = "";
-			int slash;
+			int atPos;
 			ua.config.Lock();
 			Address from = ua.config.address;
 			// An expires of 0 in the Contact asks the registrar to drop the binding. Otherwise the
@@ -102,17 +102,17 @@ namespace SIP
 			}
 			ua.config.Unlock();
 			
-			// Returns null when nothing follows the '@'. For example, "user@" has slash 4 and
-			// length 5, so 5 <= 5 gives null. With no '@', slash is -1, so only an empty addr
+			// Returns null when nothing follows the '@'. For example, "user@" has atPos 4 and
+			// length 5, so 5 <= 5 gives null. With no '@', atPos is -1, so only an empty addr
 			// returns null. Callers treat null as a build failure.
-			slash = addr.IndexOf("@");
-			if (addr.Length <= slash + 1)
+			atPos = addr.IndexOf("@");
+			if (addr.Length <= atPos + 1)
 				 return null;
 			
 			// The request-URI is the registrar's domain; the To keeps the address registered.
 			string reqUri = addr;
-			if (slash >= 0)
-				reqUri = "sip:" + addr.Substring(slash+1);
+			if (atPos >= 0)
+				reqUri = "sip:" + addr.Substring(atPos+1);
 			
 			int port = ua.FindTransport(null, null, "udp").LocalPort;
 			
@@ -169,10 +169,10 @@ namespace SIP
 				ret.AddHeaderLast(Header.Parse(call.GetRoute()));
 				
 			ret.AddHeaderLast(iVia);
-			ret.AddHeaderLast((CallIdHeader)call.invite.FindHeader(Header.HeaderType.CallId, 1));
+			ret.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.CallId, 1));
 			ret.AddHeaderLast(to);
 			ret.AddHeaderLast(Header.Parse("CSeq: " + icseq.seq + " CANCEL"));
-			ret.AddHeaderLast((FromHeader)call.invite.FindHeader(Header.HeaderType.From, 1));
+			ret.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.From, 1));
 			ret.AddHeaderLast(Header.Parse("Max-Forwards: 70"));
 			ret.AddHeaderLast(Header.Parse("Contact: <" + ua.BuildContact(from.uri) + ">"));
 			ret.AddHeaderLast(Header.Parse("Allow: INVITE, ACK, CANCEL, BYE, OPTIONS"));
@@ -266,8 +266,8 @@ namespace SIP
 			while(e.MoveNext()) {
 				UAConfigCodec c = (UAConfigCodec)e.Current;
 				RTP.AVP avp = c.codec;
-				RTP.RTPCodec o = new RTP.RTPCodec((int)avp.type, -1, RTP.AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
-				call.rtpChannel.AddCodec(o);
+				RTP.RTPCodec rtpCodec = new RTP.RTPCodec((int)avp.type, -1, RTP.AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
+				call.rtpChannel.AddCodec(rtpCodec);
 			}
 			ua.config.Unlock();
 			// The call is started and registered with the UA before the INVITE goes out, so a
@@ -355,8 +355,7 @@ namespace SIP
 				return -1;
 			}
 			
-			bool r = trans.LocalRequest(msg);
-			if (!r) {
+			if (!trans.LocalRequest(msg)) {
 				ua.transactions.Remove(trans);
 				return -1;
 			}
@@ -382,8 +381,7 @@ namespace SIP
 				return -1;
 			}
 			
-			bool r = trans.LocalRequest(msg);
-			if (!r) {
+			if (!trans.LocalRequest(msg)) {
 				ua.transactions.Remove(trans);
 				return -1;
 			}
