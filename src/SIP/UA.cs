@@ -1255,8 +1255,7 @@ public int UnRegister( string addr)
 	// Send REGISTER request to un-register us with the specific registrar
 	// Nothing more we need to do here unless we want to maintain state about
 	// the un-registrations
-	int result = uac.UnRegister( addr);
-	return result;
+	return uac.UnRegister( addr);
 }
 }
 }
